@@ -1,0 +1,54 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using traffic4all.Dorvadex.Common;
+using Dorvadex.Client;
+using traffic4all.DebugCode;
+
+namespace traffic4all.Dorvadex.Requests
+{
+    public class UserUpdateRequest : SimpleRequest
+    {
+        public string UserName { get; set; }
+        public string Token { get; set; }
+
+        public UserUpdateRequest()
+        {
+        }
+
+        public void SetParams(string token, string userName)
+        {
+            UserName = userName;
+            Token = token;
+        }
+
+        public override string RequestUrl()
+        {
+            StringBuilder sb = new StringBuilder();
+            // The values are appended as given, not URL-encoded.
+            sb.Append(TrafficClient.Instance.GetIncidentServer());
+            sb.Append("?Action=Mobile.User.Update");
+            sb.Append("&DisplayName=");
+            sb.Append(this.UserName);
+            sb.Append("&Compress=FALSE");
+            sb.Append("&Token=");
+            sb.Append(this.Token);
+            return sb.ToString();
+        }
+
+        public override bool HandleResponse(HttpErrorCode code, ref byte[] body, Dictionary<string, string> header)
+        {
+            // The base handler's result is only logged; true is always returned, so a failed
+            // update is treated as handled.
+            bool ret = base.HandleResponse(code, ref body, header);
+
+            if (ret == false)
+            {
+                MnLogger.Instance.Log("UserUpdateRequest HTTP or Chromium error", MnLogger.Level.LEVEL_ALL);
+            }
+
+            return true;
+        }
+    }
+}
