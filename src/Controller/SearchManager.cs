@@ -3,10 +3,6 @@ using traffic4all.SearchServiceReference;
 
 namespace traffic4all.Controller
 {
-    /// <summary>
-    /// The code passed in is a SearchResultCode value cast to int.
-    /// </summary>
-    public delegate void SearchFinishedHandler(int code);
     public delegate void DriveCompletedHandler(int code);
     /// <summary>
     /// Runs text searches on the Bing search service and keeps the last result.

@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.IO;
 using System.IO.IsolatedStorage;
-using traffic4all.Model;
 
 namespace traffic4all.DebugCode
 {
@@ -94,16 +93,15 @@ namespace traffic4all.DebugCode
                 // If the file does not exist, nothing is written and the POST body is empty.
                 WriteFileToStream(writeStream);
 
-                // Attach to the write stream closed event so when it is closed, the sending ends
-                client.WriteStreamClosed += writeStreamClosed;
+                // Closing the stream sends the file and waits for the reply; then the sending ends
                 writeStream.Close();
+                writeStreamClosed(client, null);
             }
             catch (Exception)
             {
                 MnLogger.Instance.Log("ERROR: DummyWebSender: client_OpenWriteCompleted: exception"
                     , MnLogger.Level.LEVEL_ALL);
                 client.OpenWriteCompleted -= writeCompleted;
-                client.WriteStreamClosed -= writeStreamClosed;
                 SendInProgress = false;
 
             }
@@ -111,11 +109,10 @@ namespace traffic4all.DebugCode
         // When the write stream is closed, the sending ends
         void client_WriteStreamClosed(object sender, WriteStreamClosedEventArgs e)
         {
-            // Ends the send and detaches both handlers, leaving the client ready for another
+            // Ends the send and detaches the open handler, leaving the client ready for another
             // upload.
             SendInProgress = false;
             client.OpenWriteCompleted -= writeCompleted;
-            client.WriteStreamClosed -= writeStreamClosed;
 
         }
         // This code reads all the data from the file you wrote to and write it to the stream, which will be read at server

@@ -5,7 +5,6 @@ using System.Windows;
 using Microsoft.Phone.Marketplace;
 using System.IO.IsolatedStorage;
 using Microsoft.Phone.Info;
-using Microsoft.Phone;
 using Microsoft.Phone.Controls;
 using System.Runtime.InteropServices;
 using System.Device.Location;

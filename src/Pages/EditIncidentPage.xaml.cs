@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using Microsoft.Phone.Controls;
 
@@ -107,7 +106,7 @@ namespace traffic4all.Pages
 		/// </summary>
 		private bool ShowConnectionError(HttpErrorCode code)
 		{
-			if (code == HttpErrorCode.HTTP_ERROR_NOTSET)
+			if (code == HttpErrorCode.HTTP_NONE)
 			{
 				return false;
 			}

@@ -16,12 +16,8 @@ using traffic4all.Dorvadex;
 using traffic4all.Dorvadex.Common;
 using traffic4all.Dorvadex.Requests;
 using traffic4all.DebugCode;
-using traffic4all.Database;
 using System.Threading;
-using traffic4all.map;
-using DeviceManager;
 using SOMAWP7;
-using traffic4all.Views;
 using Microsoft.Advertising.Mobile.UI;
 using Microsoft.Advertising;
 

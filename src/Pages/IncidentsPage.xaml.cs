@@ -19,7 +19,6 @@ using Microsoft.Advertising;
 using Microsoft.Advertising.Mobile.UI;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Controls.Maps;
-using Microsoft.Phone.Scheduler;
 using Microsoft.Phone.Shell;
 using Microsoft.Phone.Tasks;
 using SOMAWP7;
@@ -320,12 +319,12 @@ namespace traffic4all.Pages
 
         private void OnFinishedSearch(int iSearchType)
         {
-            if (iSearchType == (int)SearchManager.SearchTypes.SEARCH_TYPE_BING_SUCCESS)
+            if (iSearchType == (int)SearchManager.SearchResultCode.SEARCH_SUCCESS)
             {
                 Dispatcher.BeginInvoke(() => SearchSuccess());
                 Dispatcher.BeginInvoke(() => this.Focus());
             }
-            else if (iSearchType == (int)SearchManager.SearchTypes.SEARCH_TYPE_BING_FAIL)
+            else if (iSearchType == (int)SearchManager.SearchResultCode.SEARCH_NO_RESULTS)
             {
                 Dispatcher.BeginInvoke(() => HandleWaiting(false));
                 Dispatcher.BeginInvoke(() =>
@@ -529,11 +528,11 @@ namespace traffic4all.Pages
                 bConvertToUS = false;
             }
 
-            if (App.AppStates.SettingsUnit == (int)App.AppStates.UnitsFlags.AUTO_METRIC )
+            if (App.AppStates.SettingsUnit == (int)Settings.States.DistanceUnitSetting.UNIT_KILOMETERS )
             {
                 bConvertToUS = false;
             }
-            else if (App.AppStates.SettingsUnit == (int)App.AppStates.UnitsFlags.AUTO_US )
+            else if (App.AppStates.SettingsUnit == (int)Settings.States.DistanceUnitSetting.UNIT_MILES )
             {
                 bConvertToUS = true;
             }

@@ -29,7 +29,6 @@ using Microsoft.Advertising;
 using Microsoft.Advertising.Mobile.UI;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Controls.Maps;
-using Microsoft.Phone.Controls.Maps.Core;
 using Microsoft.Phone.Controls.Maps.Platform;
 using Microsoft.Phone.Shell;
 using Microsoft.Phone.Tasks;

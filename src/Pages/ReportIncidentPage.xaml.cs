@@ -1,14 +1,12 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using traffic4all.DebugCode;
 using traffic4all.Dorvadex.Common;
 using traffic4all.Dorvadex.Requests;
-using Microsoft.Phone.Net.NetworkInformation;
 using Microsoft.Phone.Tasks;
 
 namespace traffic4all.Pages

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
-using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using Microsoft.Phone.Controls;
@@ -136,7 +134,7 @@ namespace traffic4all.Pages
         /// </summary>
         bool ShowConnectionError(HttpErrorCode code)
         {
-            if (code == HttpErrorCode.HTTP_ERROR_NONE)
+            if (code == HttpErrorCode.HTTP_NONE)
             {
                 return false;
             }

@@ -5,7 +5,6 @@ using System.Windows;
 using Microsoft.Phone.Controls.Maps;
 using Microsoft.Phone.Controls.Maps.Platform;
 using MNSettingsManager;
-using traffic4all.Classes;
 using traffic4all.DebugCode;
 using traffic4all.Dorvadex;
 using traffic4all.Dorvadex.Common;

@@ -16,7 +16,7 @@ namespace traffic4all.ViewModels
     public class ForecastTimeSlice : ILoopingSelectorDataSource
     {
         List<string> timeSlices;
-        public Dictionary<string, Tuple<int, DateTime>> indexes;
+        public Dictionary<string, Utilities.Tuple<int, DateTime>> indexes;
         object selectedItem;
 
         public ForecastTimeSlice()
@@ -92,10 +92,10 @@ namespace traffic4all.ViewModels
         {
 
             timeSlices = new List<string>();
-            indexes = new Dictionary<string, Tuple<int, DateTime>>();
+            indexes = new Dictionary<string, Utilities.Tuple<int, DateTime>>();
             timeSlices.Add(StringResource.TXT_NOW);
             DateTime dtAnchor = DateTime.Now;
-            indexes.Add(StringResource.TXT_NOW, new Tuple<int, DateTime>(0, DateTime.MinValue));
+            indexes.Add(StringResource.TXT_NOW, new Utilities.Tuple<int, DateTime>(0, DateTime.MinValue));
             // Rounds up to the next boundary. At 10:07, minutes is 15 - 7 = 8, so the first slice
             // is 10:15. At exactly 10:00 it is 15, giving 10:15 rather than 10:00.
             int minutes = Constants.ForecastTimeSliceInterval - dtAnchor.Minute % Constants.ForecastTimeSliceInterval;
@@ -112,7 +112,7 @@ namespace traffic4all.ViewModels
                 {
                     // Past 12 hours, short-time labels without a date repeat, so a duplicate label
                     // is skipped here. Its entry in timeSlices then maps to the earlier time.
-                    indexes.Add(str, new Tuple<int, DateTime>(i + 1, dt));
+                    indexes.Add(str, new Utilities.Tuple<int, DateTime>(i + 1, dt));
                 }
                 catch
                 {

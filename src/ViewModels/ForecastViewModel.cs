@@ -2,7 +2,6 @@ using Microsoft.Phone.Controls.Primitives;
 using System;
 using System.IO.IsolatedStorage;
 using System.Windows.Threading;
-using traffic4all.CommandSupport;
 using traffic4all.MVVMSupport;
 
 

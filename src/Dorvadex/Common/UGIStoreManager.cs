@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
-using System.Windows.Ink;
 using System.Windows.Media.Animation;
 
 namespace traffic4all.Dorvadex.Common

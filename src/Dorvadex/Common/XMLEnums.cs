@@ -46,6 +46,7 @@ namespace traffic4all.Dorvadex.Common
     /// </summary>
     public enum IncidentTypes
     {
+        IncidentTypeNone = 0,
         ConstructionType = 1,
         EventType = 2,
         AccidentType = 4,

@@ -8,9 +8,7 @@ using System.Windows.Threading; // Dispatcher
 using System.Threading; // Timer
 using System.Text;
 
-using IMPACT;
 using traffic4all.Dorvadex.Common;
-using Microsoft.Phone.Net.NetworkInformation;
 
 using traffic4all.DebugCode;
 using traffic4all.Dorvadex.Requests;

@@ -4,7 +4,6 @@ using System.Text;
 using System.Security.Cryptography;
 using Microsoft.Phone.Controls.Maps;
 using System.Collections.Generic;
-using traffic4all.Model;
 using traffic4all.Dorvadex.Common;
 using System.Linq;
 using traffic4all.DebugCode;
@@ -164,9 +163,9 @@ namespace traffic4all.Dorvadex.Requests
                         switch (ugi.eventType)
                         {
                             // Only these three event types are kept. Every other type is dropped.
-                            case EventTypes.closedSchool:
-                            case EventTypes.construction:
-                            case EventTypes.accident:
+                            case IncidentTypes.EventType:
+                            case IncidentTypes.ConstructionType:
+                            case IncidentTypes.AccidentType:
                         {
                             // Start times in the future are clamped to now.
                             if (ugi.startTime > DateTime.Now)
@@ -188,9 +187,9 @@ namespace traffic4all.Dorvadex.Requests
                 {
                     switch (entry.Value.eventType)
                     {
-                        case EventTypes.closedSchool:
-                        case EventTypes.construction:
-                        case EventTypes.accident:
+                        case IncidentTypes.EventType:
+                        case IncidentTypes.ConstructionType:
+                        case IncidentTypes.AccidentType:
                         {
                             if (entry.Value.startTime > DateTime.Now)
                                 entry.Value.startTime = DateTime.Now;

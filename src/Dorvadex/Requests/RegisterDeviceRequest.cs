@@ -4,8 +4,6 @@ using System.Text;
 using System.Net.NetworkInformation;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
-using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using traffic4all.Dorvadex.Common;
 using traffic4all.DebugCode;

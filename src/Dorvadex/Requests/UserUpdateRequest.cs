@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using traffic4all.Dorvadex.Common;
-using Dorvadex.Client;
 using traffic4all.DebugCode;
 
 namespace traffic4all.Dorvadex.Requests
