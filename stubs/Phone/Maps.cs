@@ -85,7 +85,6 @@ namespace Microsoft.Phone.Controls.Maps
 
     public class LocationCollection : ObservableCollection<GeoCoordinate> { }
 
-    public enum PositionOriginKind { TopLeft, TopCenter, TopRight, CenterLeft, Center, CenterRight, BottomLeft, BottomCenter, BottomRight }
 
     public struct PositionOrigin
     {

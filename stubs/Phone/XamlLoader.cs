@@ -257,6 +257,9 @@ namespace System.Windows
                 string[] parts = text.Split(',');
                 return new System.Device.Location.GeoCoordinate(double.Parse(parts[0], CultureInfo.InvariantCulture), double.Parse(parts[1], CultureInfo.InvariantCulture));
             }
+            FieldInfo named = underlying.GetField(text, BindingFlags.Public | BindingFlags.Static);
+            if (named != null)
+                return named.GetValue(null);
             ConstructorInfo fromText = underlying.GetConstructor(new[] { typeof(string) });
             if (fromText != null)
                 return fromText.Invoke(new object[] { text });

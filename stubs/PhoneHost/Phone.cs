@@ -237,7 +237,9 @@ namespace PhoneHost
                 for (int i = 0; i < items.Containers.Count; i++)
                 {
                     FrameworkElement container = items.Containers[i] as FrameworkElement;
-                    sb.AppendLine(indent + "  [" + i + "] " + (container == null ? "" : Texts(container)));
+                    Pushpin pin = container as Pushpin;
+                    string at = pin == null || pin.Location == null ? "" : string.Format(CultureInfo.InvariantCulture, "pin at {0:0.#####},{1:0.#####} ", pin.Location.Latitude, pin.Location.Longitude);
+                    sb.AppendLine(indent + "  [" + i + "] " + at + (container == null ? "" : Texts(container)));
                 }
                 return;
             }

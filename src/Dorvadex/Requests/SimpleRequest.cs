@@ -264,19 +264,15 @@ namespace traffic4all.Dorvadex.Requests
            
                 Stream stream = response.GetResponseStream();
 
-                // Assumes a seekable stream; ContentLength of -1 would make the buffer allocation
-                // throw.
-                stream.Seek(0, SeekOrigin.Begin);
-
+                // ContentLength of -1 would make the buffer allocation throw.
                 m_bBufferRead = new Byte[response.ContentLength];
 
                 int bReadCount = 0;
 
                 try
                 {
-                    // A single Read may return fewer bytes than the buffer length; the rest of the
-                    // buffer stays zero.
-                    stream.Read(m_bBufferRead, 0, m_bBufferRead.Length);
+                    // Reads until the whole body is in, since a single Read may return fewer bytes.
+                    stream.ReadExactly(m_bBufferRead, 0, m_bBufferRead.Length);
                 }
                 catch { }
 
