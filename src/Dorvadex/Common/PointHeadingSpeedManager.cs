@@ -88,8 +88,12 @@ namespace traffic4all.Dorvadex.Common
                         // second; otherwise points stays null and nothing is sent this tick.
                         if (Monitor.TryEnter(phs, LockTimeoutInMilliSeconds))
                         {
-                            points = string.Join(",", phs.Select(a => ToString(a)).ToArray());
-                            phs.Clear();
+                            try
+                            {
+                                points = string.Join(",", phs.Select(a => ToString(a)).ToArray());
+                                phs.Clear();
+                            }
+                            finally { Monitor.Exit(phs); }
                         }
 
                         // A new random vehicle id is created every hour, so successive uploads
@@ -129,7 +133,8 @@ namespace traffic4all.Dorvadex.Common
                     {
                         if (Monitor.TryEnter(phs, LockTimeoutInMilliSeconds))
                         {
-                            phs.Add(e.Position);
+                            try { phs.Add(e.Position); }
+                            finally { Monitor.Exit(phs); }
                         }
                         lastPointRecv = DateTime.Now;
                     }
@@ -184,7 +189,7 @@ namespace traffic4all.Dorvadex.Common
 
                         string.Format("{0}Z", position.Timestamp.ToUniversalTime().ToString("s", CultureInfo.InvariantCulture).Replace(' ', 'T')),
 
-                        coord.HorizontalAccuracy.ToString()
+                        coord.HorizontalAccuracy.ToString(CultureInfo.InvariantCulture)
                     });
         }
 

@@ -659,10 +659,6 @@ namespace traffic4all.Dorvadex.Common
             if (m_requestGetIncidentsInBox == null)
                 return;
 
-            // The tile takes the requested rectangle even when the request failed, so
-            // needsNewIncidents compares against the last attempt.
-            this.mapTile.rect = m_requestGetIncidentsInBox.Rect;
-
             HttpErrorCode errCode = m_requestGetIncidentsInBox.httpErrorCode;
             if (errCode == HttpErrorCode.HTTP_ERROR_DORVADEX_TOKEN_EXPIRED)
             {
@@ -680,6 +676,10 @@ namespace traffic4all.Dorvadex.Common
 
                 return;
             }
+
+            // The tile takes the requested rectangle only when it was fetched, so a retry after a
+            // failure asks for the same area again.
+            this.mapTile.rect = m_requestGetIncidentsInBox.Rect;
 
             if (this.IncidentInBoxListUpdatedEvent != null)
                 this.IncidentInBoxListUpdatedEvent();
