@@ -230,7 +230,7 @@ namespace PhoneHost
                 return;
             string shown = Shows(element);
             if (!string.IsNullOrEmpty(element.Name) && !(element is Panel && shown == null))
-                sb.AppendLine(indent + element.GetType().Name + " " + element.Name + (shown == null ? "" : ": " + shown));
+                sb.AppendLine(indent + element.GetType().Name + " " + element.Name + (string.IsNullOrEmpty(shown) ? "" : ": " + shown));
             ItemsControl items = element as ItemsControl;
             if (items != null && !(element is Pivot))
             {
