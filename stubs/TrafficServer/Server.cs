@@ -1,7 +1,8 @@
 // Stand-in for the network behind the phone: one small HTTP/1.1 server that the app reaches as its HTTP
 // proxy. It does the work of the mobile gateway (Register, Auth), of the incident servers handed out at
-// Auth (incidents, reports, reviews, users, contributors, position probes) and of the log receiver that
-// DebugCode/DummyWebSender posts to. Shapes follow the app's request and parser code (shared/protocol.md).
+// Auth (incidents, reports, reviews, users, contributors, position probes), of the log receiver that
+// DebugCode/DummyWebSender posts to and of the place search service (places.json). Shapes follow the app's
+// request and parser code (shared/protocol.md).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -364,7 +365,9 @@ namespace TrafficServer
             if (req.Method == "POST" && req.Path.EndsWith("FileReceiver/ReceiverServlet", StringComparison.Ordinal) && req.Query.ContainsKey("filename"))
                 return ReceiveLog(req);
 
-            // The place search service (a SOAP POST) gets its handler here.
+            // Place search service (SearchServiceReference): a SOAP 1.1 POST with the Search action.
+            if (req.Method == "POST" && (Header(req, "SOAPAction") ?? "").Trim('"') == SearchAction)
+                return Search(req);
 
             // Gateway and incident servers: any path with an Action in the query.
             string action;
@@ -400,6 +403,41 @@ namespace TrafficServer
             string s = sb.ToString().TrimStart('.');
             if (s.Length > 120) s = s.Substring(0, 120);
             return s.Length == 0 ? "log" : s;
+        }
+
+        private const string SearchAction = "http://dev.virtualearth.net/webservices/v1/search/contracts/ISearchService/Search";
+
+        /// <summary>A place of places.json: its name, position and best-view box.</summary>
+        public class Place
+        {
+            public string Name { get; set; }
+            public double Latitude { get; set; }
+            public double Longitude { get; set; }
+            public double North { get; set; }
+            public double East { get; set; }
+            public double South { get; set; }
+            public double West { get; set; }
+        }
+
+        /// <summary>The first place whose name holds the query (any case) as the search region; a result set without a region when none does.</summary>
+        private Reply Search(Request req)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(Utf8.GetString(req.Body));
+            XmlNode query = doc.GetElementsByTagName("Query", "http://dev.virtualearth.net/webservices/v1/search")[0];
+            string text = query == null ? "" : query.InnerText.Trim();
+            List<Place> places = System.Text.Json.JsonSerializer.Deserialize<List<Place>>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "places.json")),
+                new System.Text.Json.JsonSerializerOptions(System.Text.Json.JsonSerializerDefaults.Web));
+            Place p = text.Length == 0 ? null : places.FirstOrDefault(x => x.Name.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
+            string region = p == null ? "" : "<a:SearchRegion><a:GeocodeLocation><b:BestView>"
+                + "<b:Northeast><b:Latitude>" + p.North.ToString(Inv) + "</b:Latitude><b:Longitude>" + p.East.ToString(Inv) + "</b:Longitude></b:Northeast>"
+                + "<b:Southwest><b:Latitude>" + p.South.ToString(Inv) + "</b:Latitude><b:Longitude>" + p.West.ToString(Inv) + "</b:Longitude></b:Southwest>"
+                + "</b:BestView><b:DisplayName>" + Esc(p.Name) + "</b:DisplayName><b:Locations><b:GeocodeLocation><b:Latitude>" + p.Latitude.ToString(Inv)
+                + "</b:Latitude><b:Longitude>" + p.Longitude.ToString(Inv) + "</b:Longitude></b:GeocodeLocation></b:Locations></a:GeocodeLocation><a:Source>Query</a:Source></a:SearchRegion>";
+            string xml = "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><SearchResponse xmlns=\"http://dev.virtualearth.net/webservices/v1/search/contracts\">"
+                + "<SearchResult xmlns:a=\"http://dev.virtualearth.net/webservices/v1/search\" xmlns:b=\"http://dev.virtualearth.net/webservices/v1/common\">"
+                + "<a:ResultSets><a:SearchResultSet>" + region + "</a:SearchResultSet></a:ResultSets></SearchResult></SearchResponse></s:Body></s:Envelope>";
+            return Ok(xml, "search \"" + text + "\": " + (p == null ? "nothing found" : p.Name));
         }
 
         private Reply HandleAction(string action, Dictionary<string, string> q)
