@@ -40,6 +40,10 @@ namespace traffic4all.DebugCode
 
     public void Log(string txt)
     {
+      lock (objLock)
+      {
+        DoLogging(txt);
+      }
     }
 
     private void DoLogging(string txt)

@@ -37,8 +37,7 @@ namespace traffic4all.Pages
         private void button1_Click(object sender, RoutedEventArgs e)
         {
             DummyWebSender webSender = new DummyWebSender();
-            // Sends the default log file through DummyWebSender; this handler is not wired to any
-            // element in the page XAML.
+            // Sends the default log file through DummyWebSender.
             webSender.SendLogs(FileLoger.DefaultLogFile);
         }
     }

@@ -661,10 +661,8 @@ namespace traffic4all.Pages
                         float lat = Convert.ToSingle(sCoords[0], CultureInfo.InvariantCulture);
                         float lon = Convert.ToSingle(sCoords[1], CultureInfo.InvariantCulture);
                         tileEnteredCoordinates = new GeoCoordinate(lat, lon);
-                        // The zoom is parsed with the current culture, although DoSnapshot writes
-                        // it the same way; under a culture with a comma for decimals, 14.5 does
-                        // not read back as written.
-                        tileZoom = Convert.ToDouble(strZoom);
+                        // The zoom is in invariant culture too, as DoSnapshot writes it.
+                        tileZoom = Convert.ToDouble(strZoom, CultureInfo.InvariantCulture);
 
                         Dispatcher.BeginInvoke(() =>
                         {
@@ -854,12 +852,12 @@ namespace traffic4all.Pages
 
             // The tile link reopens this page with the current centre and zoom, which LoadTile
             // reads back.
-            String strSTilePage = String.Format("/Pages/MainPage.xaml?how=startFromSecondaryTile&coord={0}&zoom={1}",
+            String strSTilePage = String.Format(CultureInfo.InvariantCulture, "/Pages/MainPage.xaml?how=startFromSecondaryTile&coord={0}&zoom={1}",
                                         strTileLoc,
                                         m_mapObject.ZoomLevel);
             String strJPGPath = System.IO.Path.Combine(m_SubDirName, m_tempJPEGName);
             String strJPGPathApp = System.IO.Path.Combine(m_SubDirName, m_tempJPEGNameApp);
-            this.NavigationService.Navigate(new Uri(String.Format("/Pages/PinToStartPage.xaml?sTilePage={0}&jpgPath={1}&jpgPathApp={2}", strSTilePage, strJPGPath, strJPGPathApp), UriKind.RelativeOrAbsolute));
+            this.NavigationService.Navigate(new Uri(String.Format("/Pages/PinToStartPage.xaml?sTilePage={0}&jpgPath={1}&jpgPathApp={2}", Uri.EscapeDataString(strSTilePage), strJPGPath, strJPGPathApp), UriKind.RelativeOrAbsolute));
         }   
         #endregion
 

@@ -123,10 +123,9 @@ namespace traffic4all.ViewModels
                 if ((DateTime)obj != DateTime.MinValue)
                 {
 
-                    // The label is built with the UI culture, while the slices use the current
-                    // culture. If the two differ, the match can fail and the selection falls back
-                    // to "Now".
-                    string timeString = ((DateTime)obj).ToString(Thread.CurrentThread.CurrentUICulture.DateTimeFormat.ShortTimePattern);
+                    // The label is built with the same culture as the slices, so a kept time finds
+                    // its slice again.
+                    string timeString = ((DateTime)obj).ToString(System.Globalization.DateTimeFormatInfo.CurrentInfo.ShortTimePattern);
                     if (timeSlices.Contains(timeString))
                     {
                         this.SelectedItem = timeString;

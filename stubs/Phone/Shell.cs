@@ -1,9 +1,12 @@
 // Stand-in for the phone platform: the shell (Microsoft.Phone.Shell: app bar, system tray, the app's lifetime
-// service), tasks, device information and the store's licence (Microsoft.Phone.Tasks, .Info, .Marketplace).
+// service, the start screen's secondary tiles), tasks, device information and the store's licence (Microsoft.Phone.Tasks, .Info, .Marketplace).
 // Devices and services have no logic of their own: they report what they were asked or a fixed answer.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 
@@ -109,6 +112,58 @@ namespace Microsoft.Phone.Shell
         public void RaiseClosing() { if (Closing != null) Closing(this, new ClosingEventArgs()); }
         public void RaiseActivated() { if (Activated != null) Activated(this, new ActivatedEventArgs()); }
         public void RaiseDeactivated() { if (Deactivated != null) Deactivated(this, new DeactivatedEventArgs()); }
+    }
+
+    public abstract class ShellTileData
+    {
+    }
+
+    /// <summary>What a tile shows: kept, not drawn (the images need not be real).</summary>
+    public class StandardTileData : ShellTileData
+    {
+        public Uri BackgroundImage { get; set; }
+        public Uri BackBackgroundImage { get; set; }
+    }
+
+    /// <summary>
+    /// The start screen's secondary tiles, each with the URL that starts the app from it. The URLs are kept in a
+    /// small file in isolated storage, so that a new phone process (the host's `tile N`) finds them.
+    /// </summary>
+    public class ShellTile
+    {
+        private const string TilesFile = "__ShellTiles";
+        private static List<ShellTile> tiles;
+
+        private ShellTile(Uri navigationUri) { NavigationUri = navigationUri; }
+
+        public Uri NavigationUri { get; private set; }
+
+        public static IEnumerable<ShellTile> ActiveTiles { get { return Tiles().ToArray(); } }
+
+        public static void Create(Uri navigationUri, ShellTileData initialData)
+        {
+            Tiles().Add(new ShellTile(navigationUri));
+            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+            using (StreamWriter writer = new StreamWriter(store.OpenFile(TilesFile, FileMode.Append, FileAccess.Write)))
+                writer.WriteLine(navigationUri.OriginalString);
+            Console.WriteLine("[tile] pinned " + navigationUri.OriginalString);
+        }
+
+        private static List<ShellTile> Tiles()
+        {
+            if (tiles == null)
+            {
+                tiles = new List<ShellTile>();
+                using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+                {
+                    if (store.FileExists(TilesFile))
+                        using (StreamReader reader = new StreamReader(store.OpenFile(TilesFile, FileMode.Open, FileAccess.Read)))
+                            for (string line = reader.ReadLine(); line != null; line = reader.ReadLine())
+                                tiles.Add(new ShellTile(new Uri(line, UriKind.Relative)));
+                }
+            }
+            return tiles;
+        }
     }
 }
 

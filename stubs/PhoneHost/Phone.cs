@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Device.Location;
 using System.Globalization;
 using System.IO;
+using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -160,6 +161,17 @@ namespace PhoneHost
                     frame.LeaveForExternal();
                     Close();
                     break;
+                case "tile":
+                    // Starts the app from the Nth pinned tile (from 0): a running app is closed, then started fresh.
+                    Uri tileUri = ShellTile.ActiveTiles.ElementAt(int.Parse(words[1], CultureInfo.InvariantCulture)).NavigationUri;
+                    if (Running)
+                    {
+                        frame.LeaveForExternal();
+                        Close();
+                    }
+                    IsolatedStorageSettings.Reset();
+                    Start(tileUri.OriginalString);
+                    break;
                 default:
                     output.WriteLine("commands: screen, tap NAME|TEXT, type NAME TEXT, enter NAME, select NAME INDEX, item NAME INDEX, map NAME zoom Z, map NAME center LAT,LON, back, gps LAT,LON|none, wait SECONDS, deactivate, activate, tile N, quit");
                     break;
@@ -180,10 +192,23 @@ namespace PhoneHost
 
         private object Find(string name)
         {
-            object found = Page.FindName(name);
+            object found = Page.FindName(name) ?? FindInside(Page, name);
             if (found == null)
                 throw new ArgumentException("no element named " + name + " on " + Page.GetType().Name);
             return found;
+        }
+
+        /// <summary>An element named inside a user control, which has its own names (e.g. the forecast view's slider).</summary>
+        private static object FindInside(FrameworkElement element, string name)
+        {
+            foreach (object child in element.LogicalChildren)
+            {
+                FrameworkElement e = child as FrameworkElement;
+                object found = e == null ? null : (e is UserControl ? e.FindName(name) : null) ?? FindInside(e, name);
+                if (found != null)
+                    return found;
+            }
+            return null;
         }
 
         /// <summary>A touch on a named element, or on the app bar's button or menu item with that text.</summary>
