@@ -36,14 +36,10 @@ namespace traffic4all
         public static CultureInfo startupCultureInfo = null;
         //FORECAST EVENTS
         public delegate void ForecastTimeSelectedDelegate(DateTime time);
-        /// <summary>
-        /// Has no empty default handler, so raising it with no subscriber throws.
-        /// </summary>
-        public static event ForecastTimeSelectedDelegate ForecastTimeSelected;
+        public static event ForecastTimeSelectedDelegate ForecastTimeSelected = delegate { };
 
         public static void OnForecastTimeSelected(DateTime time)
         {
-            // Throws if nothing has subscribed yet.
             ForecastTimeSelected(time);
         }
 
