@@ -299,13 +299,10 @@ namespace traffic4all
         }
         public static event EventHandler TrafficIsWrongStart = delegate { };
         /// <summary>
-        /// Starts a single 120-second timer that raises TrafficIsWrongEnded; calls made while it
-        /// exists do not restart it.
+        /// Starts the 120-second timer that raises TrafficIsWrongEnded; each call starts it again.
         /// </summary>
         public static void OnTrafficIsWrongStart()
         {
-            // Once created, the timer is reused and never started again, so only the first call
-            // gets the automatic end after 120 seconds.
             if (trafficTimer == null)
             {
                 trafficTimer = new DispatcherTimer();
@@ -317,8 +314,8 @@ namespace traffic4all
                     // more.
                     trafficTimer.Stop();
                 };
-                trafficTimer.Start();
             }
+            trafficTimer.Start();
             TrafficIsWrongStart(null, EventArgs.Empty);
             
                     

@@ -550,7 +550,7 @@ namespace traffic4all.Pages
             }
             else
             {
-                double yards = (distance * 3.2808399);
+                double yards = (distance * 1.0936133);
                 double miles = (distance * 0.000621371192);
 
                 if (yards < 600)
