@@ -10,7 +10,7 @@ namespace traffic4all.Pages
             // Builds the controls declared in PrivacyPage.xaml. It must run before any named
             // element is used.
             InitializeComponent();
- 
+            privacyTextBlock.Text = StringResource.TXT_PRIVACY_T4A;
         }
     }
 }

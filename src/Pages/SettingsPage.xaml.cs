@@ -95,9 +95,11 @@ namespace traffic4all.Pages
                 if (m_topContributorsRequest != null)
                 {
                     m_topContributorsRequest.SetParams(DorvadexRequest.AuthTokenID);
+                    m_userSummaryRequest.SetParams(DorvadexRequest.AuthTokenID);
                     this.Dispatcher.BeginInvoke(() =>
                     {
                         m_topContributorsRequest.PerformRequest();
+                        m_userSummaryRequest.PerformRequest();
                     });
                 }
             }
@@ -117,6 +119,7 @@ namespace traffic4all.Pages
             {
                 this.Dispatcher.BeginInvoke(() =>
                 {
+                    if (m_userSummaryRequest.UserInfo != null) App.AppStates.lastUserInfo = m_userSummaryRequest.UserInfo;
                     FillUserInfo();
                 });
             }
@@ -234,6 +237,7 @@ namespace traffic4all.Pages
             // Uses the text box, not a server reply, as the confirmed name.
             ReporterIdTextBlock.Text = StringResource.TXT_REPORTER_ID + " : " + UserNameTextBox.Text;
             App.AppStates.lastReporterID = UserNameTextBox.Text;
+            if (App.AppStates.lastUserInfo != null) App.AppStates.lastUserInfo.DisplayName = UserNameTextBox.Text;
 
             this.Dispatcher.BeginInvoke(() =>
             {

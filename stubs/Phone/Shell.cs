@@ -123,7 +123,7 @@ namespace Microsoft.Phone.Tasks
         public static readonly List<string> Shown = new List<string>();
 
         public string ContentIdentifier { get; set; }
-        public MarketplaceContentType ContentType { get; set; }
+        public MarketplaceContentType ContentType { get; set; } = MarketplaceContentType.Applications;
 
         public void Show()
         {
