@@ -217,6 +217,9 @@ namespace PhoneHost
             UIElement element = Page.FindName(name) as UIElement;
             if (element != null)
             {
+                for (FrameworkElement e = element as FrameworkElement; e != null; e = e.Parent)
+                    if (e.Visibility != Visibility.Visible)
+                        throw new ArgumentException(name + " is not shown");
                 element.RaiseTap();
                 return;
             }
