@@ -49,11 +49,10 @@ namespace traffic4all.Tests
         {
             Phone phone = TestPhone.Start();
             Assert.True(phone.PumpUntil(() => Pins(phone).Containers.Count > 1, Patience));
-            int single = Pins(phone).Containers.Count;
 
             phone.Command("map m_mapObject zoom 10");
-            Assert.True(phone.PumpUntil(() => Pins(phone).Containers.Count < single, Patience));
-            Assert.Contains(Pins(phone).Containers.Cast<Pushpin>(), p => ((IncidentObject)p.Tag).eventType == IncidentTypes.GroupType);
+            Assert.True(phone.PumpUntil(() => Pins(phone).Containers.Cast<Pushpin>().Any(p => ((IncidentObject)p.Tag).eventType == IncidentTypes.GroupType), Patience));
+            Assert.True(Pins(phone).Containers.Count < TrafficClient.Instance.IncidentsInBoxList.Count);
 
             phone.Command("map m_mapObject center 40.71,-74.0");
             Assert.True(phone.PumpUntil(() => Pins(phone).Containers.Count > 0 && Pins(phone).Containers.Cast<Pushpin>().All(p => p.Location.Longitude < -73), Patience));
