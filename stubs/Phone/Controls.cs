@@ -14,7 +14,6 @@ namespace System.Windows
 namespace System.Windows.Controls
 {
     public enum Orientation { Vertical, Horizontal }
-    public enum ScrollBarVisibility { Disabled, Auto, Hidden, Visible }
 
     public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
 
@@ -87,11 +86,7 @@ namespace System.Windows.Controls
         internal void RaiseNavigatedFrom(System.Windows.Navigation.NavigationEventArgs e) { OnNavigatedFrom(e); }
     }
 
-    public class ScrollViewer : ContentControl
-    {
-        public ScrollBarVisibility VerticalScrollBarVisibility { get; set; }
-        public ScrollBarVisibility HorizontalScrollBarVisibility { get; set; }
-    }
+    public class ScrollViewer : ContentControl { }
 
     public class ButtonBase : ContentControl
     {
@@ -143,16 +138,9 @@ namespace System.Windows.Controls
 
     public class CheckBox : ToggleButton { }
 
-    public class RadioButton : ToggleButton
-    {
-        public string GroupName { get; set; }
-    }
-
     public class TextBlock : FrameworkElement
     {
         public string Text { get; set; }
-        public TextWrapping TextWrapping { get; set; }
-        public TextAlignment TextAlignment { get; set; }
         public double FontSize { get; set; }
         public FontFamily FontFamily { get; set; }
         public Brush Foreground { get; set; }
@@ -165,21 +153,12 @@ namespace System.Windows.Controls
         public string Text
         {
             get { return text; }
-            set
-            {
-                text = value ?? "";
-                if (TextChanged != null)
-                    TextChanged(this, new TextChangedEventArgs());
-            }
+            set { text = value ?? ""; }
         }
 
         public int SelectionStart { get; set; }
         public int SelectionLength { get; set; }
-        public bool AcceptsReturn { get; set; }
-        public int MaxLength { get; set; }
-        public TextWrapping TextWrapping { get; set; }
         public System.Windows.Input.InputScope InputScope { get; set; }
-        public event TextChangedEventHandler TextChanged;
 
         public void Select(int start, int length)
         {
@@ -187,9 +166,6 @@ namespace System.Windows.Controls
             SelectionLength = length;
         }
     }
-
-    public delegate void TextChangedEventHandler(object sender, TextChangedEventArgs e);
-    public class TextChangedEventArgs : RoutedEventArgs { }
 
     public class Image : FrameworkElement
     {
@@ -247,8 +223,6 @@ namespace System.Windows.Controls
     public class Canvas : Panel
     {
         public static void SetZIndex(UIElement element, int value) { }
-        public static void SetLeft(UIElement element, double value) { }
-        public static void SetTop(UIElement element, double value) { }
     }
 
     public class RowDefinition : DependencyObject { }
@@ -303,7 +277,6 @@ namespace System.Windows.Controls
         public ItemCollection Items { get; private set; }
         public DataTemplate ItemTemplate { get; set; }
         public List<DependencyObject> Containers { get; private set; }
-        public string DisplayMemberPath { get; set; }
 
         public IEnumerable ItemsSource
         {
@@ -433,14 +406,7 @@ namespace System.Windows.Controls
         public void ScrollIntoView(object item) { }
     }
 
-    public class RangeBase : Control
-    {
-        public double Minimum { get; set; }
-        public double Maximum { get; set; }
-        public double Value { get; set; }
-    }
-
-    public class Slider : RangeBase
+    public class Slider : Control
     {
         public Orientation Orientation { get; set; }
     }

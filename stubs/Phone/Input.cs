@@ -3,7 +3,7 @@ using System;
 
 namespace System.Windows.Input
 {
-    public enum Key { None = 0, Enter = 3, Back = 2, Space = 9 }
+    public enum Key { None = 0, Enter = 3 }
 
     public delegate void MouseEventHandler(object sender, MouseEventArgs e);
     public delegate void MouseButtonEventHandler(object sender, MouseButtonEventArgs e);
@@ -45,14 +45,7 @@ namespace System.Windows.Input
 
         internal static void SetFocus(UIElement element)
         {
-            UIElement old = focused as UIElement;
-            if (old == element)
-                return;
             focused = element;
-            if (old != null)
-                old.RaiseFocus(false);
-            if (element != null)
-                element.RaiseFocus(true);
         }
     }
 }

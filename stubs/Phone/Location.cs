@@ -20,9 +20,7 @@ namespace System.Device.Location
 
         public GeoCoordinate()
         {
-            Altitude = double.NaN;
             HorizontalAccuracy = double.NaN;
-            VerticalAccuracy = double.NaN;
             Speed = double.NaN;
             Course = double.NaN;
         }
@@ -31,11 +29,6 @@ namespace System.Device.Location
         {
             Latitude = latitude;
             Longitude = longitude;
-        }
-
-        public GeoCoordinate(double latitude, double longitude, double altitude) : this(latitude, longitude)
-        {
-            Altitude = altitude;
         }
 
         public double Latitude
@@ -60,9 +53,7 @@ namespace System.Device.Location
             }
         }
 
-        public double Altitude { get; set; }
         public double HorizontalAccuracy { get; set; }
-        public double VerticalAccuracy { get; set; }
         public double Speed { get; set; }
         public double Course { get; set; }
         public bool IsUnknown { get { return Equals(Unknown); } }

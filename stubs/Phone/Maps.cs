@@ -88,8 +88,6 @@ namespace Microsoft.Phone.Controls.Maps
 
     public struct PositionOrigin
     {
-        public static readonly PositionOrigin TopLeft = new PositionOrigin(0, 0);
-        public static readonly PositionOrigin Center = new PositionOrigin(0.5, 0.5);
         public static readonly PositionOrigin BottomLeft = new PositionOrigin(0, 1);
         public static readonly PositionOrigin BottomCenter = new PositionOrigin(0.5, 1);
 
@@ -139,11 +137,6 @@ namespace Microsoft.Phone.Controls.Maps
         {
             SetPosition(element, location);
             Children.Add(element);
-        }
-
-        public void AddChild(UIElement element, GeoCoordinate location)
-        {
-            AddChild(element, location, PositionOrigin.TopLeft);
         }
 
         public static void SetPosition(DependencyObject element, GeoCoordinate location) { positions[(UIElement)element] = location; }

@@ -22,10 +22,7 @@ namespace System.Windows.Media
         }
     }
 
-    public class Brush : DependencyObject
-    {
-        public double Opacity { get; set; }
-    }
+    public class Brush : DependencyObject { }
 
     public class SolidColorBrush : Brush
     {
@@ -56,19 +53,13 @@ namespace System.Windows.Media
 
     public class Transform : DependencyObject { }
 
-    public class TranslateTransform : Transform
-    {
-        public double X { get; set; }
-        public double Y { get; set; }
-    }
+    public class TranslateTransform : Transform { }
 
     public class CompositeTransform : Transform
     {
         public double Rotation { get; set; }
         public double TranslateX { get; set; }
         public double TranslateY { get; set; }
-        public double ScaleX { get; set; }
-        public double ScaleY { get; set; }
     }
 
     public class Projection : DependencyObject { }
@@ -227,7 +218,5 @@ namespace System.Windows.Media.Animation
                 RaiseCompleted();
             });
         }
-
-        public void Stop() { }
     }
 }

@@ -75,7 +75,6 @@ namespace Microsoft.Phone.Shell
     public class ApplicationBarIconButton : ApplicationBarMenuItem
     {
         public ApplicationBarIconButton() { }
-        public ApplicationBarIconButton(Uri iconUri) { IconUri = iconUri; }
         public Uri IconUri { get; set; }
     }
 

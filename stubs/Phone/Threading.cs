@@ -33,11 +33,6 @@ namespace System.Windows.Threading
             return BeginInvoke(() => d.DynamicInvoke(args));
         }
 
-        public bool CheckAccess()
-        {
-            return true;
-        }
-
         internal void AddTimer(DispatcherTimer timer)
         {
             lock (sync)

@@ -17,8 +17,6 @@ namespace System.Windows
     public enum Visibility { Visible, Collapsed }
     public enum HorizontalAlignment { Left, Center, Right, Stretch }
     public enum VerticalAlignment { Top, Center, Bottom, Stretch }
-    public enum TextWrapping { NoWrap, Wrap }
-    public enum TextAlignment { Center, Left, Right, Justify }
     public enum MessageBoxButton { OK, OKCancel }
     public enum MessageBoxResult { None = 0, OK = 1, Cancel = 2, Yes = 6, No = 7 }
 
@@ -129,7 +127,6 @@ namespace System.Windows
         public Point RenderTransformOrigin { get; set; }
         public Size RenderSize { get { FrameworkElement e = this as FrameworkElement; return e == null ? new Size() : new Size(e.ActualWidth, e.ActualHeight); } }
         public Brush OpacityMask { get; set; }
-        public bool IsHitTestVisible { get; set; }
         public void InvalidateArrange() { }
         public void UpdateLayout() { }
 
@@ -139,9 +136,6 @@ namespace System.Windows
         public event System.Windows.Input.MouseButtonEventHandler MouseLeftButtonUp;
         public event System.Windows.Input.MouseEventHandler MouseMove;
         public event System.Windows.Input.KeyEventHandler KeyDown;
-        public event System.Windows.Input.KeyEventHandler KeyUp;
-        public event RoutedEventHandler GotFocus;
-        public event RoutedEventHandler LostFocus;
 
         /// <summary>A touch on the element: press, release and tap, as the phone raises them.</summary>
         public void RaiseTap()
@@ -160,13 +154,6 @@ namespace System.Windows
         public void RaiseKeyDown(System.Windows.Input.Key key)
         {
             if (KeyDown != null) KeyDown(this, new System.Windows.Input.KeyEventArgs(key));
-            if (KeyUp != null) KeyUp(this, new System.Windows.Input.KeyEventArgs(key));
-        }
-
-        internal void RaiseFocus(bool got)
-        {
-            RoutedEventHandler handler = got ? GotFocus : LostFocus;
-            if (handler != null) handler(this, new RoutedEventArgs { OriginalSource = this });
         }
 
         protected virtual void OnTapped() { }
@@ -188,16 +175,11 @@ namespace System.Windows
         public object Tag { get; set; }
         public double Width { get; set; }
         public double Height { get; set; }
-        public double MinWidth { get; set; }
-        public double MinHeight { get; set; }
-        public double MaxWidth { get; set; }
-        public double MaxHeight { get; set; }
         public Thickness Margin { get; set; }
         public HorizontalAlignment HorizontalAlignment { get; set; }
         public VerticalAlignment VerticalAlignment { get; set; }
         public ResourceDictionary Resources { get; set; }
         public object DataContext { get; set; }
-        public Style Style { get; set; }
         public FrameworkElement Parent { get; internal set; }
 
         /// <summary>The phone lays nothing out here: an element is as big as it is set, else as the screen.</summary>
@@ -205,7 +187,6 @@ namespace System.Windows
         public double ActualHeight { get { return double.IsNaN(Height) ? 800 : Height; } }
 
         public event RoutedEventHandler Loaded;
-        public event RoutedEventHandler Unloaded;
         public event SizeChangedEventHandler SizeChanged;
 
         public object FindName(string name)
@@ -239,17 +220,11 @@ namespace System.Windows
                 if (!e.loaded)
                     continue;
                 e.loaded = false;
-                if (e.Unloaded != null) e.Unloaded(e, new RoutedEventArgs { OriginalSource = e });
             }
         }
 
         /// <summary>The elements inside this one (content, children, realised items).</summary>
         public virtual IEnumerable<object> LogicalChildren { get { yield break; } }
-    }
-
-    public class Style
-    {
-        public Type TargetType { get; set; }
     }
 
     public class DataTemplate : DependencyObject

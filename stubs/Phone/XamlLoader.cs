@@ -188,7 +188,7 @@ namespace System.Windows
             {
                 // An attached property: Owner.Property calls Owner.SetProperty(element, value) where the owner has one.
                 int dot = name.IndexOf('.');
-                Type owner = ResolveType(XName.Get(name.Substring(0, dot), attribute.Name.NamespaceName == "" ? Presentation : attribute.Name.NamespaceName), false);
+                Type owner = FindType(XName.Get(name.Substring(0, dot), attribute.Name.NamespaceName == "" ? Presentation : attribute.Name.NamespaceName));
                 MethodInfo setter = owner == null ? null : owner.GetMethod("Set" + name.Substring(dot + 1), BindingFlags.Public | BindingFlags.Static);
                 if (setter != null)
                     setter.Invoke(null, new[] { obj, Convert(value, setter.GetParameters()[1].ParameterType) });
@@ -268,13 +268,13 @@ namespace System.Windows
 
         private static Type ResolveType(XName name)
         {
-            Type type = ResolveType(name, true);
+            Type type = FindType(name);
             if (type == null)
                 throw new InvalidOperationException("XAML element " + name + " names no type");
             return type;
         }
 
-        private static Type ResolveType(XName name, bool required)
+        private static Type FindType(XName name)
         {
             string ns = name.NamespaceName;
             string[] candidates;
