@@ -300,11 +300,7 @@ namespace System.Windows
         /// <summary>Reads a file that ships with the app (as an embedded resource named by its path).</summary>
         public static StreamResourceInfo GetResourceStream(Uri uriResource)
         {
-            string path = uriResource.OriginalString.Replace('\\', '/').TrimStart('/');
-            int component = path.IndexOf(";component/", StringComparison.Ordinal);
-            if (component >= 0)
-                path = path.Substring(component + ";component/".Length);
-            Stream stream = XamlLoader.AppAssembly.GetManifestResourceStream(path);
+            Stream stream = XamlLoader.AppAssembly.GetManifestResourceStream(XamlLoader.ResourcePath(uriResource));
             return stream == null ? null : new StreamResourceInfo(stream, null);
         }
     }

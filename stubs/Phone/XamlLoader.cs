@@ -30,14 +30,20 @@ namespace System.Windows
             get { return appAssembly ?? (Application.Current != null ? Application.Current.GetType().Assembly : null); }
         }
 
-        internal static XDocument Read(Uri uri, Assembly assembly)
+        /// <summary>The name of the resource that a URI names: its path, without "/assembly;component/", a leading '/' or a query.</summary>
+        internal static string ResourcePath(Uri uri)
         {
-            string path = uri.OriginalString;
+            string path = uri.OriginalString.Replace('\\', '/');
             int query = path.IndexOf('?');
             if (query >= 0)
                 path = path.Substring(0, query);
             int component = path.IndexOf(";component/", StringComparison.Ordinal);
-            path = component >= 0 ? path.Substring(component + ";component/".Length) : path.TrimStart('/');
+            return component >= 0 ? path.Substring(component + ";component/".Length) : path.TrimStart('/');
+        }
+
+        internal static XDocument Read(Uri uri, Assembly assembly)
+        {
+            string path = ResourcePath(uri);
             using (Stream stream = assembly.GetManifestResourceStream(path))
             {
                 if (stream == null)
