@@ -148,6 +148,11 @@ namespace traffic4all.Pages
                 {
                     Dispatcher.BeginInvoke(() => ForceIncidentsUpdate());
                 }
+                else
+                {
+                    // The refresh timer was disposed on leaving; schedule the next update again.
+                    ScheduleDorvadexDataUpdate(60000);
+                }
             }
             else
             {

@@ -843,7 +843,7 @@ namespace traffic4all.Pages
         /// </summary>
         private void DoSnapshot()
         {
-            coordinatesForTile = TrafficClient.Instance.mapLocation;
+            coordinatesForTile = m_mapObject.Center;
 
             GetMapScreenShot();
             MapFrameReady();
@@ -888,6 +888,7 @@ namespace traffic4all.Pages
                 TrafficClient.Instance.needsMapUpdate = false;
                 if (!TrafficClient.Instance.isSearchMode)
                 {
+                    ignoreGpsSignal = false;
                     SetNewGpsPosition(true);
                 }
                 else
@@ -1075,7 +1076,7 @@ namespace traffic4all.Pages
         #region UI response code
         /// <summary>
         /// Shows at most one connection error until a login succeeds, unless force is set. Zero,
-        /// cancel and OK codes show nothing but still use up that one message.
+        /// cancel and OK codes show nothing.
         /// </summary>
         private bool ShowConnectionError(HttpErrorCode code, bool force)
         {
@@ -1083,9 +1084,6 @@ namespace traffic4all.Pages
             {
                 return false;
             }
-            // Set before the code checks, so a silent code also hides the next message.
-            hideConnectionError = true;
-
             /* no error no message at all */
             if ((int)code == 0)
             {
@@ -1118,6 +1116,7 @@ namespace traffic4all.Pages
                 msg = StringResource.TXT_ERROR;
             }
 
+            hideConnectionError = true;
             MessageBox.Show(msg);
             return true;
         }

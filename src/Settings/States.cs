@@ -101,9 +101,7 @@ namespace traffic4all.Settings
             // the same way, so the two must stay paired.
             SettingsManager.Instance.AddOrUpdateValue("showIncidents", hideIncidents);
             SettingsManager.Instance.AddOrUpdateValue("ReporterID", lastReporterID);
-            // Both lastReporterID and lastUserInfo share one key, so this write replaces the
-            // string stored just above it. On load, only one of the two typed reads can succeed.
-            SettingsManager.Instance.AddOrUpdateValue("ReporterID", lastUserInfo);
+            SettingsManager.Instance.AddOrUpdateValue("lastUserInfo", lastUserInfo);
             SettingsManager.Instance.AddOrUpdateValue("ugiList", ugiList);
             SettingsManager.Instance.AddOrUpdateValue("VehicleId", VehicleId);
             SettingsManager.Instance.AddOrUpdateValue("bUserIdleDetectionEnabled", bUserIdleDetectionEnabled);
@@ -137,7 +135,7 @@ namespace traffic4all.Settings
             SettingsManager.Instance.GetValue<Rectangle>("lastSearchRect", ref lastSearchRect);
             SettingsManager.Instance.GetValue<bool>("showIncidents", ref hideIncidents);
             SettingsManager.Instance.GetValue<string>("ReporterID", ref lastReporterID);
-            SettingsManager.Instance.GetValue<UGIContributor>("ReporterID", ref lastUserInfo);
+            SettingsManager.Instance.GetValue<UGIContributor>("lastUserInfo", ref lastUserInfo);
             SettingsManager.Instance.GetValue<List<IncidentObject>>("ugiList", ref ugiList);
             SettingsManager.Instance.GetValue<StoredVehicleId>("VehicleId", ref VehicleId);
             SettingsManager.Instance.GetValue<bool>("bUserIdleDetectionEnabled", ref bUserIdleDetectionEnabled);

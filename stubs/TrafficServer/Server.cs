@@ -636,7 +636,7 @@ namespace TrafficServer
         {
             IncidentRecord inc = Active(Param(q, "IncidentId"));
             if (inc == null) return Fail(404, "IncidentNotFound");
-            if (inc.ReporterDeviceId != deviceId) return Fail(403, "Only the reporter may cancel this incident");
+            if (inc.ContributorDeviceId != deviceId) return Fail(403, "Only the device that last reported, edited or moved it may cancel this incident");
             inc.Cancelled = true;
             inc.EndTimeUtc = DateTime.UtcNow;
             inc.Version++;

@@ -40,9 +40,9 @@ namespace TrafficServer
         public string Impacting { get; set; }
         public string Source { get; set; }
         public string ShortDesc { get; set; }
-        /// <summary>Device that reported it (only it may cancel); null for seeded incidents.</summary>
+        /// <summary>Device that reported it; null for seeded incidents.</summary>
         public string ReporterDeviceId { get; set; }
-        /// <summary>Device of the last report or update; the incident shows that user as its contributor.</summary>
+        /// <summary>Device of the last report or update; the incident shows that user as its contributor, and only it may cancel.</summary>
         public string ContributorDeviceId { get; set; }
         /// <summary>Contributor name for incidents without a device (seed).</summary>
         public string ContributorName { get; set; }

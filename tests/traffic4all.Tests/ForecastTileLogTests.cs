@@ -72,6 +72,7 @@ namespace traffic4all.Tests
                 Phone phone = StartWithPins();
                 phone.Command("map m_mapObject center 49.8,9.95");
                 phone.Command("map m_mapObject zoom 14.5");
+                phone.Command("gps 49.70,9.90");
                 phone.Command("wait 1");
                 phone.Command("tap pin to start");
                 phone.Command("wait 0.3");

@@ -48,6 +48,8 @@ namespace traffic4all.Tests
             Assert.Equal(string.Format(StringResource.TXT_YARDS_AWAY, yards) + " / " + string.Format(StringResource.TXT_HOURS_AGO, 2), items[0].firstLine);
             phone.Command("item MainListBox 0");
             Assert.Equal(StringResource.TXT_TRAFFIC_EVENT_GATHERING, Text(phone, "PageSubtitle"));
+            phone.Command("back");
+            Assert.NotNull(typeof(IncidentsPage).GetField("timer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(phone.Page));
             phone.Command("quit");
         }
 
@@ -85,12 +87,11 @@ namespace traffic4all.Tests
         }
 
         [Fact]
-        public void EditReportsTheNewTypeThenCancelEndsOwnIncident()
+        public void EditReportsTheNewTypeThenCancelEndsTheEditedIncident()
         {
-            Phone phone = StartAt(49.70, 9.80);
-            IncidentRecord mine = Report(phone, "checkBox2", 49.70, 9.80);
-            Assert.Equal((int)IncidentTypes.EventType, mine.Type);
-            OpenList(phone, mine.Id);
+            IncidentRecord edited = Seed(49.7745);
+            Phone phone = StartAt(49.7745, 9.954);
+            OpenList(phone, edited.Id);
             phone.Command("item MainListBox 0");
             phone.Command("tap buttonEditIncident");
 
@@ -98,12 +99,12 @@ namespace traffic4all.Tests
             phone.Command("tap button1");
 
             Assert.True(phone.PumpUntil(() => phone.Page is IncidentDetailsPage && Text(phone, "PageSubtitle") == StringResource.TXT_TRAFFIC_ACCIDENT, Wait));
-            Assert.Equal((int)IncidentTypes.AccidentType, Record(mine.Id).Type);
-            Assert.Equal(2, Record(mine.Id).Version);
+            Assert.Equal((int)IncidentTypes.AccidentType, Record(edited.Id).Type);
+            Assert.Equal(2, Record(edited.Id).Version);
 
             phone.Command("tap buttonCancelIncident");
 
-            Assert.True(phone.PumpUntil(() => Record(mine.Id).Cancelled, Wait));
+            Assert.True(phone.PumpUntil(() => Record(edited.Id).Cancelled, Wait));
             Assert.True(phone.PumpUntil(() => Text(phone, "MessageTextBox") == StringResource.TXT_INCIDENT_CLEARED, Wait));
             phone.Command("quit");
         }

@@ -24,7 +24,7 @@ namespace traffic4all.Tests
             Map map = (Map)phone.Page.FindName("m_mapObject");
             phone.Command("tap search");
             phone.Command("type SearchTextBox new york");
-            phone.Command("enter SearchTextBox");
+            phone.Command("tap SearchRectangle");
 
             Assert.True(phone.PumpUntil(() => Math.Abs(map.TargetCenter.Latitude - 40.6975) < 0.001, Timeout));
             phone.Command("gps 49.80,9.95");
@@ -44,11 +44,12 @@ namespace traffic4all.Tests
         public void IncidentsPageSearchListsTheIncidentsAroundThePlace()
         {
             Phone phone = TestPhone.Start();
+            phone.Command("map m_mapObject center 49.70,9.80");
             phone.Command("tap incidents");
             Assert.IsType<IncidentsPage>(phone.Page);
             phone.Command("tap search");
             phone.Command("type SearchTextBox new york");
-            phone.Command("enter SearchTextBox");
+            phone.Command("tap SearchRectangle");
 
             TextBlock title = (TextBlock)phone.Page.FindName("IncidentsTextblock");
             ListBox list = (ListBox)phone.Page.FindName("MainListBox");
@@ -56,7 +57,13 @@ namespace traffic4all.Tests
             string screen = phone.Screen();
             Assert.Contains("HudsonCommuter", screen);
             Assert.DoesNotContain("Kiliansbruecke", screen);
+            phone.Command("tap CancelRectangle");
+            Assert.Equal(Visibility.Collapsed, ((UIElement)phone.Page.FindName("SearchBorder")).Visibility);
             phone.Command("tap " + StringResource.TXT_CURRENT_GPSPOS);
+            phone.Command("back");
+            phone.Command("gps 49.80,9.95");
+            Map map = (Map)phone.Page.FindName("m_mapObject");
+            Assert.True(phone.PumpUntil(() => Math.Abs(map.TargetCenter.Latitude - 49.80) < 0.001, Timeout));
             phone.Command("quit");
         }
 

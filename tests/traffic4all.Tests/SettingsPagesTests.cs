@@ -91,6 +91,9 @@ namespace traffic4all.Tests
                 phone.Command("tap " + StringResource.TXT_INCIDENTS);
                 Assert.True(phone.PumpUntil(() => phone.Page is IncidentsPage && ListsIncidents(phone), Wait));
                 Assert.Matches(" (mi|yd) away", phone.Screen());
+                phone.Command("quit");
+                phone = TestPhone.Start();
+                Assert.Equal("SettingsTester", App.AppStates.lastReporterID);
             }
             finally
             {
