@@ -888,8 +888,7 @@ namespace traffic4all.Pages
                 TrafficClient.Instance.needsMapUpdate = false;
                 if (!TrafficClient.Instance.isSearchMode)
                 {
-                    ignoreGpsSignal = false;
-                    SetNewGpsPosition(true);
+                    CenterMap();
                 }
                 else
                 {
