@@ -93,7 +93,7 @@ namespace traffic4all.Dorvadex.Common
                 if (m_StoredIncidents[i].incidentId == IncId)
                 {
                      m_StoredIncidents.RemoveAt(i);
-                   
+                     i--;
                 }
             }
             saveUGIs(m_StoredIncidents);
@@ -210,7 +210,7 @@ namespace traffic4all.Dorvadex.Common
         public List<IncidentObject> getAllUGIsForStore()
         {
 
-            return m_GradingUGIS;
+            return m_StoredIncidents;
         }
         public void saveUGIsToStore()
         {

@@ -404,9 +404,9 @@ namespace traffic4all.Dorvadex.Common
                                                     try
                                                     {
                                                         // Uses the phone's current culture to parse the date
-                                                        // text.
-                                                        DateTime.TryParse(reader.Value, out tempDateTime);
-                                                        currentIncident.endTime = tempDateTime;
+                                                        // text; text that does not parse leaves endTime unset.
+                                                        if (DateTime.TryParse(reader.Value, out tempDateTime))
+                                                            currentIncident.endTime = tempDateTime;
                                                     }
                                                     catch
                                                     {/* Do not set endTime */
@@ -417,8 +417,8 @@ namespace traffic4all.Dorvadex.Common
                                                     DateTime tempDateTime = DateTime.Now;
                                                     try
                                                     {
-                                                        DateTime.TryParse(reader.Value, out tempDateTime);
-                                                        currentIncident.startTime = tempDateTime;
+                                                        if (DateTime.TryParse(reader.Value, out tempDateTime))
+                                                            currentIncident.startTime = tempDateTime;
                                                     }
                                                     catch
                                                     {/* Do not set startTime */
@@ -456,7 +456,9 @@ namespace traffic4all.Dorvadex.Common
                                                     int outIntVersion = 1;
                                                     try
                                                     {
-                                                        Int32.TryParse(reader.Value, out outIntVersion);
+                                                        int parsedVersion;
+                                                        if (Int32.TryParse(reader.Value, out parsedVersion))
+                                                            outIntVersion = parsedVersion;
                                                     }
                                                     catch
                                                     { /* Do not set version */
