@@ -62,7 +62,10 @@ namespace traffic4all
         public static ImageSource BitmapSourceFromResource(string path)
         {
             BitmapImage source = new BitmapImage();
-            source.SetSource(ImageCache.GetResourceSteam(path));
+            using (Stream stream = ImageCache.GetResourceSteam(path))
+            {
+                source.SetSource(stream);
+            }
             return source;
         }
 

@@ -205,9 +205,13 @@ namespace traffic4all.DebugCode
 
     public static void WriteAll(String isolatedStorageFile, String data)
         {
+            // null removes the file, so ReadAll then answers null; a missing file is left alone.
             if (data == null)
             {
-                IsolatedStorageFile.GetUserStoreForApplication().DeleteFile(isolatedStorageFile);
+                var storage = IsolatedStorageFile.GetUserStoreForApplication();
+                if (storage.FileExists(isolatedStorageFile))
+                    storage.DeleteFile(isolatedStorageFile);
+                return;
             }
 
             // FileMode.Create overwrites any existing content.

@@ -84,13 +84,13 @@ namespace traffic4all.DebugCode
       set 
       {
         enableFile = value;
-        // If opening the file throws, fileLogger stays as it was and every Log call silently does
-        // nothing.
+        // An open file logger is kept. If opening the file throws, fileLogger stays null and every
+        // Log call silently does nothing.
         if (enableFile == true)
         {
           try
           {
-            fileLogger = new FileLoger();
+            if (fileLogger == null) fileLogger = new FileLoger();
           }
           catch
           {}

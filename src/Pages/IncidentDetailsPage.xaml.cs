@@ -154,6 +154,13 @@ namespace traffic4all.Pages
                 return;
             adMSControl.AdRefreshed -= MicrosoftAdRefreshed;
             adMSControl.ErrorOccurred -= new EventHandler<AdErrorEventArgs>(MicrosoftAd_ErrorOccurred);
+            // The ad's position watcher is released as well; SubscribeToW7Ads starts a new one.
+            if (gcw != null)
+            {
+                gcw.PositionChanged -= new EventHandler<GeoPositionChangedEventArgs<GeoCoordinate>>(gcw_PositionChanged);
+                gcw.Dispose();
+                gcw = null;
+            }
         }
 
         /// <summary>
@@ -162,7 +169,7 @@ namespace traffic4all.Pages
         /// </summary>
         private void gcw_PositionChanged(object sender, GeoPositionChangedEventArgs<GeoCoordinate> e)
         {
-            this.gcw.Stop();
+            ((GeoCoordinateWatcher)sender).Stop();
             adMSControl.Latitude = e.Position.Location.Latitude;
             adMSControl.Longitude = e.Position.Location.Longitude;
         }
@@ -370,6 +377,7 @@ namespace traffic4all.Pages
             UnsubscribeFromAdSmaatoEvents();
             UnsubscribeFromW7Ads();
             CleanUpAdsTimers();
+            TrafficClient.Instance.LoginSuccessFullEvent -= OnLoginSuccessFullEvent;
         }
 
         private void GetParam()
@@ -425,6 +433,18 @@ namespace traffic4all.Pages
             InitStartValuesForAds();
             SubscribeToAdSmaatoEvents();
             SubscribeToW7Ads();
+            TrafficClient.Instance.LoginSuccessFullEvent += OnLoginSuccessFullEvent;
+        }
+
+        /// <summary>
+        /// A login that cancel, confirm or delete started has ended, so the page takes taps again.
+        /// </summary>
+        private void OnLoginSuccessFullEvent(HttpErrorCode code, string msg)
+        {
+            Dispatcher.BeginInvoke(() =>
+            {
+                DoWait(false);
+            });
         }
 
         /// <summary>
@@ -608,8 +628,8 @@ namespace traffic4all.Pages
                 return;
 
             IncidentState = DORVADEX_IncidentDetails.DORVADEXIncidentCancel;
-            // Login is only queued on the dispatcher. The request below is built at once with the
-            // current AuthTokenID, before that login runs.
+            // Without a login the request would carry no valid token, so only the login starts;
+            // OnLoginSuccessFullEvent ends the wait and the next tap sends the request.
             if (TrafficClient.Instance.IsLoggedIn() == false)
             {
                 DoWait(true);
@@ -617,6 +637,7 @@ namespace traffic4all.Pages
                 {
                     TrafficClient.Instance.TryLogin();
                 });
+                return;
             }
 
             m_CancelIncidentRequest = new CancelIncidentRequest();
@@ -640,6 +661,7 @@ namespace traffic4all.Pages
                 {
                     TrafficClient.Instance.TryLogin();
                 });
+                return;
             }
 
             m_ReviewIncidentRequest = new ReviewIncidentRequest();
@@ -660,6 +682,7 @@ namespace traffic4all.Pages
                 {
                     TrafficClient.Instance.TryLogin();
                 });
+                return;
             }
             IncidentState = DORVADEX_IncidentDetails.DORVADEXIncidentReviewConfirm;
 
@@ -671,7 +694,7 @@ namespace traffic4all.Pages
         }
 
         /// <summary>
-        /// The request argument is not read. Which local state is saved depends only on
+        /// Local state is saved only when the server took the request; which state depends on
         /// IncidentState, set by the button that started the request.
         /// </summary>
         private void OnDorvadexRequestCompleted(SimpleRequest request)
@@ -684,7 +707,8 @@ namespace traffic4all.Pages
                         m_CancelIncidentRequest.RequestCompletedEvent -= DorvadexRequestCompletedEvent;
                         // Cancelling the user's own incident and reporting one as cleared both
                         // store the cleared state, so LoadData then hides every action.
-                        UgiStoreManager2.Instance.saveChangedUgi(_incidentObject, UGIStates.ugiIsClearedState);
+                        if (request.httpErrorCode == HttpErrorCode.HTTP_OK)
+                            UgiStoreManager2.Instance.saveChangedUgi(_incidentObject, UGIStates.ugiIsClearedState);
                     }
                     break;
 
@@ -693,7 +717,8 @@ namespace traffic4all.Pages
                     {
                         m_ReviewIncidentRequest.RequestCompletedEvent -= DorvadexRequestCompletedEvent;
 
-                        UgiStoreManager2.Instance.saveChangedUgi(_incidentObject, UGIStates.ugiIsConfirmedState);
+                        if (request.httpErrorCode == HttpErrorCode.HTTP_OK)
+                            UgiStoreManager2.Instance.saveChangedUgi(_incidentObject, UGIStates.ugiIsConfirmedState);
                     }
                     break;
 
@@ -701,7 +726,8 @@ namespace traffic4all.Pages
                     if (m_ReviewIncidentRequest != null)
                     {
                         m_ReviewIncidentRequest.RequestCompletedEvent -= DorvadexRequestCompletedEvent;
-                        UgiStoreManager2.Instance.saveChangedUgi(_incidentObject, UGIStates.ugiIsClearedState);
+                        if (request.httpErrorCode == HttpErrorCode.HTTP_OK)
+                            UgiStoreManager2.Instance.saveChangedUgi(_incidentObject, UGIStates.ugiIsClearedState);
                     }
                     break;
             }

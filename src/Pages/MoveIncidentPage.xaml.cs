@@ -298,8 +298,8 @@ namespace traffic4all.Pages
             if (MessageBox.Show(StringResource.TXT_THANK_YOU_FOR_ALERTING) == MessageBoxResult.OK)
             {
                 // Goes back only if this page is still the current one, so a late message does not
-                // pop some other page.
-                string url = NavigationService.CurrentSource.ToString();
+                // pop some other page. The query, such as the action key, is not part of the page.
+                string url = NavigationService.CurrentSource.ToString().Split('?')[0];
 
                 if (url.Equals("/Pages/MoveIncidentPage.xaml") && NavigationService.CanGoBack)
                 {

@@ -116,40 +116,12 @@ namespace traffic4all.Utils
         {
             List<string> imperialMetricOptionsCollection = new List<string>();
 
-            CreateLanguageDictionary();
-
-            // The index runs up to Count, which has no entry. TryGetValue leaves value null there,
-            // and the empty check below drops it.
-            for (int index = 0; index <= fullVersionLanguages.Count; index++)
-            {
-                string value;
-                fullVersionLanguages.TryGetValue(index, out value);
-
-                // Only the automatic entry gets a suffix. For example, with a de-DE startup
-                // culture it becomes the automatic text followed by the German name in
-                // parentheses.
-                if (value == StringResource.TXT_AUTOMATIC_MODE)
-                {
-                    var cultureInfo = App.startupCultureInfo;
-                    // An unsupported startup culture gives -1, and the name is then taken from
-                    // defaultCulture.
-                    int dictionaryIndex = GetLanguageIndexByCultureCode(cultureInfo.ToString());
-
-                    string cultureCode = traffic4all.Dorvadex.DorvadexUtils.defaultCulture;
-                    if (dictionaryIndex != -1)
-                    {
-                        cultureCode = GetCultureCodeByLanguageIndex(dictionaryIndex);
-                    }
-
-                    string languageName = GetLanguageNameBasedOnCultureCode(cultureCode);
-                    value = value + " (" + languageName + ")";
-                }
-
-                if (!string.IsNullOrEmpty(value))
-                {
-                    imperialMetricOptionsCollection.Add(value);
-                }
-            }
+            // Index follows DistanceUnitSetting: 0 automatic, 1 kilometer, 2 mile. The automatic
+            // entry names the unit that the region implies, e.g. "automatic (mile)".
+            string automaticUnit = System.Globalization.RegionInfo.CurrentRegion.IsMetric ? StringResource.TXT_KILOMETER : StringResource.TXT_MILE;
+            imperialMetricOptionsCollection.Add(StringResource.TXT_AUTOMATIC_MODE + " (" + automaticUnit + ")");
+            imperialMetricOptionsCollection.Add(StringResource.TXT_KILOMETER);
+            imperialMetricOptionsCollection.Add(StringResource.TXT_MILE);
 
             return imperialMetricOptionsCollection;
         }
@@ -160,8 +132,7 @@ namespace traffic4all.Utils
 
             CreateLanguageDictionary();
 
-            // Builds the same list as GetUnitsSettingsListPickerItemSource: the automatic entry
-            // first, then the five languages in key order.
+            // The automatic entry first, then the five languages in key order.
             for (int index = 0; index <= fullVersionLanguages.Count; index++)
             {
                 string value;

@@ -40,10 +40,12 @@ namespace traffic4all.ViewModels
             {
                 reloadSliderTimer.Stop();
                 var item = Data.SelectedItem;
+                DateTime itemTime = Data.indexes[(string)item].Item2;
                 Data = new ForecastTimeSlice();
-                // DateTime.MinValue is passed here, while the show event passes its sender, and
-                // the returned span becomes the delay before the next rebuild.
-                reloadSliderTimer.Interval = Data.ReloadTimeSlices(DateTime.MinValue);
+                // The selected slice's time is passed, as the show event passes its sender, so the
+                // rebuild keeps that slice instead of switching to Now first; the returned span
+                // becomes the delay before the next rebuild.
+                reloadSliderTimer.Interval = Data.ReloadTimeSlices(itemTime);
                 ForecastSlider.DataSource = Data;
                 if(Data.indexes.ContainsKey(item as String))
                 {

@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows;
+using System.Windows.Threading;
 using Microsoft.Phone.Controls.Maps;
 using Microsoft.Phone.Shell;
 using PhoneHost;
@@ -43,6 +45,15 @@ namespace traffic4all.Tests
                 string slot = (string)view.model.ForecastSlider.DataSource.SelectedItem;
                 Assert.True(TrafficClient.Instance.startTime > DateTime.Now.AddMinutes(15));
                 Assert.Null(Pins(phone).ItemsSource);
+
+                List<DateTime> notified = new List<DateTime>();
+                App.ForecastTimeSelectedDelegate record = t => notified.Add(t);
+                App.ForecastTimeSelected += record;
+                DispatcherTimer reload = (DispatcherTimer)typeof(ForecastViewModel).GetField("reloadSliderTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view.model);
+                typeof(DispatcherTimer).GetMethod("RaiseTick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(reload, null);
+                App.ForecastTimeSelected -= record;
+                Assert.DoesNotContain(DateTime.MinValue, notified);
+                Assert.Equal(slot, view.model.ForecastSlider.DataSource.SelectedItem);
 
                 phone.Command("deactivate");
                 phone.Command("activate");
@@ -123,6 +134,10 @@ namespace traffic4all.Tests
             Func<string> received = () => Directory.Exists(folder) ? Directory.GetFiles(folder, "*_0.1_t4a-applog.log").FirstOrDefault(f => File.ReadAllText(f) == mark) : null;
             Assert.True(phone.PumpUntil(() => received() != null, TimeSpan.FromSeconds(10)));
             phone.Command("quit");
+
+            DummyWebSender.WriteAll(FileLoger.DefaultLogFile, null);
+            Assert.Null(DummyWebSender.ReadAll(FileLoger.DefaultLogFile));
+            DummyWebSender.WriteAll(FileLoger.DefaultLogFile, null);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Device.Location;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
@@ -83,6 +84,52 @@ namespace traffic4all.Tests
 
             Assert.True(phone.PumpUntil(() => Text(phone, "MessageTextBox") == StringResource.TXT_INCIDENT_ALREADY_REVIEWED, Wait));
             Assert.Contains(DorvadexRequest.RegDeviceID, Record(next.Id).ConfirmedBy);
+            phone.Command("quit");
+        }
+
+        [Fact]
+        public void ConfirmIsKeptOnlyWhenTheServerTookItAndLogsInFirstWhenTheSessionRanOut()
+        {
+            IncidentRecord confirmed = Seed(49.7936);
+            Phone phone = StartAt(49.7936, 9.9261);
+            OpenList(phone, confirmed.Id);
+            phone.Command("item MainListBox 0");
+            string token = DorvadexRequest.AuthTokenID;
+            DorvadexRequest.AuthTokenID = "unknown";
+
+            phone.Command("tap buttonConfirmIncident");
+
+            Assert.True(phone.PumpUntil(() => phone.Page.IsEnabled, Wait));
+            Assert.Null(Text(phone, "MessageTextBox"));
+            DorvadexRequest.AuthTokenID = token;
+            DorvadexRequest.ExpirationTime = DateTime.Now.AddMinutes(-1);
+            StringWriter log = new StringWriter();
+            Server.Log = log;
+
+            phone.Command("tap buttonConfirmIncident");
+
+            Assert.True(phone.PumpUntil(() => TrafficClient.Instance.IsLoggedIn() && phone.Page.IsEnabled, Wait));
+            phone.Command("tap buttonConfirmIncident");
+            Assert.True(phone.PumpUntil(() => Record(confirmed.Id).ConfirmedBy.Contains(DorvadexRequest.RegDeviceID), Wait));
+            Server.Log = TextWriter.Null;
+            Assert.DoesNotContain("Review -> 401", log.ToString());
+            phone.Command("quit");
+        }
+
+        [Fact]
+        public void OnlyTheShownPageKeepsAnAdPositionWatcher()
+        {
+            Phone phone = StartAt(40.758, -73.9855);
+            OpenList(phone, Seed(40.758).Id);
+            phone.Command("gps none");
+            int before = Watchers();
+
+            phone.Command("item MainListBox 0");
+            phone.Command("back");
+            phone.Command("back");
+            phone.Command("tap " + StringResource.TXT_INCIDENTS);
+
+            Assert.Equal(before + 1, Watchers());
             phone.Command("quit");
         }
 
@@ -293,6 +340,11 @@ namespace traffic4all.Tests
         private static IncidentRecord Record(string id)
         {
             return Server.Incidents.First(i => i.Id == id);
+        }
+
+        private static int Watchers()
+        {
+            return ((List<GeoCoordinateWatcher>)typeof(GeoCoordinateWatcher).GetField("started", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Count;
         }
 
         private static bool RapidProbes()
