@@ -861,11 +861,18 @@ namespace traffic4all.Pages
 
             adMSControl.AdRefreshed -= new System.EventHandler(MicrosoftAdRefreshed);
             adMSControl.ErrorOccurred -= new System.EventHandler<AdErrorEventArgs>(MicrosoftAd_ErrorOccurred);
+            // The ad's position watcher is released as well; SubscribeToW7Ads starts a new one.
+            if (gcw != null)
+            {
+                gcw.PositionChanged -= new EventHandler<GeoPositionChangedEventArgs<GeoCoordinate>>(gcw_PositionChanged);
+                gcw.Dispose();
+                gcw = null;
+            }
         }
 
         void gcw_PositionChanged(object sender, GeoPositionChangedEventArgs<GeoCoordinate> e)
         {
-            gcw.Stop();
+            ((GeoCoordinateWatcher)sender).Stop();
             adMSControl.Latitude = e.Position.Location.Latitude;
             adMSControl.Longitude = e.Position.Location.Longitude;
         }

@@ -735,6 +735,8 @@ namespace traffic4all.Pages
             {
                 // Round trip through JPEG so img holds a decoded bitmap of the map size.
                 img.SaveJpeg(tileImage, iCurrentWidth, iCurrentHeight, 0, 100);
+                // Rewound, so the decode reads the JPEG that was just written.
+                tileImage.Seek(0, SeekOrigin.Begin);
                 img = new WriteableBitmap(iCurrentWidth, iCurrentHeight);
                 img.SetSource(tileImage);
                 tileImage.Close();
@@ -2541,11 +2543,18 @@ namespace traffic4all.Pages
 
             adMSControl.AdRefreshed -= new EventHandler(MicrosoftAdRefreshed);
             adMSControl.ErrorOccurred -= new EventHandler<AdErrorEventArgs>(MicrosoftAd_ErrorOccurred);
+            // The ad's position watcher is released as well; SubscribeToW7Ads starts a new one.
+            if (gcw != null)
+            {
+                gcw.PositionChanged -= new EventHandler<GeoPositionChangedEventArgs<GeoCoordinate>>(gcw_PositionChanged);
+                gcw.Dispose();
+                gcw = null;
+            }
         }
 
         void gcw_PositionChanged(object sender, GeoPositionChangedEventArgs<GeoCoordinate> e)
         {             
-            gcw.Stop();
+            ((GeoCoordinateWatcher)sender).Stop();
             adMSControl.Latitude = e.Position.Location.Latitude;
             adMSControl.Longitude = e.Position.Location.Longitude;
         }
