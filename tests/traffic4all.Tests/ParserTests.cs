@@ -52,6 +52,17 @@ namespace traffic4all.Tests
         }
 
         [Fact]
+        public void BoxAndCancelRepliesSayWhetherTheServerTookThem()
+        {
+            byte[] box = Encoding.UTF8.GetBytes("<Dorvadex docType=\"Mobile.Incidents.Box\"><Incidents/></Dorvadex>");
+            byte[] refused = Encoding.UTF8.GetBytes("<Dorvadex statusText=\"IncidentNotFound\"/>");
+            GetIncidentsInBoxRequest boxRequest = new GetIncidentsInBoxRequest { Rect = new LocationRect(-10, -20, -11, -19) };
+
+            Assert.True(boxRequest.HandleResponse(HttpErrorCode.HTTP_OK, ref box, new Dictionary<string, string>()));
+            Assert.False(new CancelIncidentRequest().HandleResponse(HttpErrorCode.HTTP_ERROR_DORVADEX, ref refused, new Dictionary<string, string>()));
+        }
+
+        [Fact]
         public void RefusedTokenReplyIsATokenError()
         {
             Assert.Equal(XMLResponseOperationID.TOKEN_EXPIRED_ERROR, new XMLParser("<Dorvadex statusText=\"BadToken\"/>").getXMLOperationValues());

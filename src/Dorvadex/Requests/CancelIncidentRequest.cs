@@ -85,14 +85,14 @@ namespace traffic4all.Dorvadex.Requests
 
             }
 
-            // A base failure is only logged.
-            if (!base.HandleResponse(code, ref body, header))
+            // An HTTP error or a base failure is logged and reported as not handled.
+            if (code != HttpErrorCode.HTTP_OK || !base.HandleResponse(code, ref body, header))
             {
                 MnLogger.Instance.Log("Cancel Incident request HTTP or Dorvadex error"
                     , MnLogger.Level.LEVEL_ALL);
+                return false;
             }
 
-            // Returns true on every path, including when the base check fails.
             return true;
         }
 

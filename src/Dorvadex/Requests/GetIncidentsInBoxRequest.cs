@@ -267,7 +267,7 @@ namespace traffic4all.Dorvadex.Requests
                 return false;
             }
 
-            return false;
+            return true;
         }
     }
 }
