@@ -188,8 +188,8 @@ namespace traffic4all.Dorvadex.Engine
             using (MemoryStream bodyStream = new MemoryStream())
             {
                 Byte[] chunk = new Byte[4096];
-                // A read failure is swallowed, and only the bytes read up to that point are
-                // returned as the body.
+                // A read failure (e.g. a body cut off) is passed on to the caller, which reports it
+                // as an error instead of a truncated body.
                 try
                 {
                     int bytesRead;
@@ -201,7 +201,7 @@ namespace traffic4all.Dorvadex.Engine
                 }
                 catch
                 {
-
+                    throw;
                 }
                 m_bBufferRead = bodyStream.ToArray();
             }
@@ -242,8 +242,7 @@ namespace traffic4all.Dorvadex.Engine
                 String sContentEncoding = response.Headers["Content-Encoding"];
                 String sContentType = response.ContentType;
 
-                // gzip bodies are dropped without notifying the observer, so the caller never
-                // receives a completion or an error for this request.
+                // gzip bodies are not read; the observer gets a general error for this request.
                 if ((null != sContentEncoding) && sContentEncoding.ToLower().Equals("gzip"))
                 {
                     var responseString = "GZIP compression not supported\n";
@@ -254,6 +253,7 @@ namespace traffic4all.Dorvadex.Engine
                     response = null;
                     request = null;
 
+                    HandleHttpError(HttpErrorCode.HTTP_ERROR_GENERAL, responseString);
                     return;
                 }
 
@@ -283,7 +283,16 @@ namespace traffic4all.Dorvadex.Engine
 
                 Byte[] m_bBufferRead;
                 Dictionary<String, String> responseHeaders;
-                ParseResponse(response, out m_bBufferRead, out responseHeaders);
+                // A body that cannot be read is reported like a missing response.
+                try
+                {
+                    ParseResponse(response, out m_bBufferRead, out responseHeaders);
+                }
+                catch
+                {
+                    HandleHttpError(HttpErrorCode.HTTP_ERROR_DORVADEX, "MSG: RespCallback Exception");
+                    return;
+                }
 
                 String s = "MSG: RespCallback Exception";
                
