@@ -127,14 +127,17 @@ namespace traffic4all.Dorvadex.Requests
                 String contentEncoding = response.Headers["Content-Encoding"];
                 String contentType = response.ContentType;
 
-                // A gzip response returns without raising the completion event, so listeners are
-                // never told.
+                // A gzip response is not read; it completes with a general error.
                 if (contentEncoding != null && contentEncoding.ToLower().Equals("gzip"))
                 {
                     MnLogger.Instance.Log("GZIP compression not supported\n", MnLogger.Level.LEVEL_ALL);
                     response.Close();
                     response = null;
                     request = null;
+                    httpErrorCode = HttpErrorCode.HTTP_ERROR_GENERAL;
+                    ErrorMsg = "GZIP compression not supported";
+                    Byte[] noBody = null;
+                    HandleResponsePriv(httpErrorCode, ref noBody, null);
                     return;
                 }
 
@@ -154,7 +157,12 @@ namespace traffic4all.Dorvadex.Requests
                 response = (HttpWebResponse)ex.Response;
                 Byte[] body = null;
                 Dictionary<String, String> headerFields = new Dictionary<string, string>();
-                ParseResponse(response, ref body, ref headerFields);
+                // A failed read of the error body leaves it null; the error is still reported.
+                try
+                {
+                    ParseResponse(response, ref body, ref headerFields);
+                }
+                catch { }
 
                 httpErrorCode = HttpErrorCode.HTTP_ERROR_GENERAL;
                 ErrorMsg = "SimpleRequest RespCallback WebException";
@@ -227,9 +235,8 @@ namespace traffic4all.Dorvadex.Requests
                 String s = "SimpleRequest RespCallback Exception - Connection error";
                 MnLogger.Instance.Log(s, MnLogger.Level.LEVEL_ALL);
                 ErrorMsg = s;
-                // Any other exception is reported as a cancel, which the report page does not show
-                // to the user.
-                httpErrorCode = HttpErrorCode.HTTP_ERROR_CANCEL;
+                // Any other exception (connection error, failed read) is a general error.
+                httpErrorCode = HttpErrorCode.HTTP_ERROR_GENERAL;
                 Byte[] body = null;
                 HandleResponsePriv(httpErrorCode, ref body, null);
             }
@@ -264,17 +271,17 @@ namespace traffic4all.Dorvadex.Requests
            
                 Stream stream = response.GetResponseStream();
 
-                // ContentLength of -1 would make the buffer allocation throw.
-                m_bBufferRead = new Byte[response.ContentLength];
+                MemoryStream bodyStream = new MemoryStream();
 
                 int bReadCount = 0;
 
                 try
                 {
-                    // Reads until the whole body is in, since a single Read may return fewer bytes.
-                    stream.ReadExactly(m_bBufferRead, 0, m_bBufferRead.Length);
+                    // Reads to the end, so a body without a content length (chunked) is read whole.
+                    stream.CopyTo(bodyStream);
+                    m_bBufferRead = bodyStream.ToArray();
                 }
-                catch { }
+                catch { response.Close(); throw; }
 
                 int bRxdCnt = bReadCount;
                 int nBytesToRead = m_bBufferRead.Length;
