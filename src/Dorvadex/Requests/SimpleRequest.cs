@@ -43,12 +43,13 @@ namespace traffic4all.Dorvadex.Requests
         /// <summary>Cancels the request.</summary>
         public void CancelRequest()
         {
-            if (request == null) return;
+            HttpWebRequest pending = request;
+            if (pending == null) return;
             // Only a request still pending (state none) is aborted; a finished one keeps its
             // result code.
             if (httpErrorCode == HttpErrorCode.HTTP_NONE)
             {
-                request.Abort();
+                pending.Abort();
                 httpErrorCode = HttpErrorCode.HTTP_ERROR_CANCEL;
             }
         }
@@ -94,7 +95,7 @@ namespace traffic4all.Dorvadex.Requests
                 request.AllowAutoRedirect = true;
                 request.CookieContainer = null;
 
-                request.BeginGetResponse(new AsyncCallback(RespCallback), null);
+                request.BeginGetResponse(new AsyncCallback(RespCallback), request);
             }
             catch (System.Net.WebException e) {
                 String s = "SimpleRequest PerformRequest create request WebException";
@@ -120,6 +121,8 @@ namespace traffic4all.Dorvadex.Requests
         // Request Parts
         private void RespCallback(IAsyncResult asynchronousResult)
         {
+            // A request replaced by a newer PerformRequest is dropped; only the current one reports.
+            if (asynchronousResult.AsyncState != request) return;
             try
             {
                 response = (HttpWebResponse)request.EndGetResponse(asynchronousResult);
