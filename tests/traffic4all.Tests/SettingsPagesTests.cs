@@ -60,6 +60,9 @@ namespace traffic4all.Tests
             try
             {
                 OpenSettingsAndWaitForServer(phone);
+                phone.Command("type UserNameTextBox Anna & Ben=1+2");
+                phone.Command("enter UserNameTextBox");
+                Assert.True(phone.PumpUntil(() => TestPhone.Server.Users.Any(u => u.DisplayName == "Anna & Ben=1+2"), Wait));
                 phone.Command("type UserNameTextBox SettingsTester");
                 phone.Command("enter UserNameTextBox");
                 Assert.True(phone.PumpUntil(() => TestPhone.Server.Users.Any(u => u.DisplayName == "SettingsTester"), Wait));

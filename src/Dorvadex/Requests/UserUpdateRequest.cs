@@ -25,11 +25,11 @@ namespace traffic4all.Dorvadex.Requests
         public override string RequestUrl()
         {
             StringBuilder sb = new StringBuilder();
-            // The values are appended as given, not URL-encoded.
+            // The display name is URL-encoded; the token is appended as given.
             sb.Append(TrafficClient.Instance.GetIncidentServer());
             sb.Append("?Action=Mobile.User.Update");
             sb.Append("&DisplayName=");
-            sb.Append(this.UserName);
+            sb.Append(Uri.EscapeDataString(this.UserName));
             sb.Append("&Compress=FALSE");
             sb.Append("&Token=");
             sb.Append(this.Token);
