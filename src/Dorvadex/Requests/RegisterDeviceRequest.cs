@@ -40,8 +40,8 @@ namespace traffic4all.Dorvadex.Requests
         }
 
         /// <summary>
-        /// Values are inserted unescaped, so model and version strings go into the query exactly as
-        /// given.
+        /// Model and version strings are URL-escaped; the auth code is computed over the raw
+        /// values.
         /// </summary>
         public override string RequestUrl()
         {
@@ -58,9 +58,9 @@ namespace traffic4all.Dorvadex.Requests
                                      ServerInfo.DorvadexBaseURL,
                                      HardwareId.ToLower(),
                                      ServerInfo.DorvadexVendorId,
-                                     DeviceModel,
-                                     SystemVersion,
-                                     AppVersion,
+                                     Uri.EscapeDataString(DeviceModel),
+                                     Uri.EscapeDataString(SystemVersion),
+                                     Uri.EscapeDataString(AppVersion),
                                      AuthCode);
             return file;
         }
