@@ -173,11 +173,11 @@ namespace traffic4all.Dorvadex.Engine
     private long m_CommandUniqueId;
 
     /// <summary>
-    /// Not interlocked; ExecuteRequest calls it before taking the lock.
+    /// Interlocked, since ExecuteRequest calls it before taking the lock.
     /// </summary>
     private long NextUniqueid()
     {
-      return ++this.m_CommandUniqueId;
+      return System.Threading.Interlocked.Increment(ref this.m_CommandUniqueId);
     }
 
     private DorvadexRequest curentRequest;
