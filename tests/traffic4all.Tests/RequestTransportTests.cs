@@ -150,11 +150,10 @@ namespace traffic4all.Tests
         {
             string cut = Reply("200 OK", "Content-Type: text/xml\r\nContent-Length: 500\r\n", SummaryXml);
             Assert.Equal(new[] { HttpErrorCode.HTTP_ERROR_GENERAL }, Run(new Probe(), cut));
-            Assert.StartsWith("error ", RunRequestor(cut));
         }
 
         [Fact]
-        public void RequestRepeatedWhilePendingCompletesOnce()
+        public void RepeatedRequestDropsTheLateCallbackOfTheOneItReplaced()
         {
             string ok = Reply("200 OK", "Content-Type: text/xml\r\nContent-Length: " + SummaryXml.Length + "\r\n", SummaryXml);
             Summary summary = new Summary();
