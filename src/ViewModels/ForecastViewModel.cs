@@ -34,8 +34,8 @@ namespace traffic4all.ViewModels
             reloadSliderTimer = new DispatcherTimer();
             Data = new ForecastTimeSlice();
             ForecastTitle = StringResource.TXT_FORECAST;
-            // The selection is carried over to the rebuilt slices only when its key still exists;
-            // otherwise the new slices keep their own default selection.
+            // The selection is carried over to the rebuilt slices only when its slice still exists;
+            // otherwise ReloadTimeSlices selects Now.
             reloadSliderTimer.Tick += (o, e) =>
             {
                 reloadSliderTimer.Stop();
@@ -47,10 +47,6 @@ namespace traffic4all.ViewModels
                 // becomes the delay before the next rebuild.
                 reloadSliderTimer.Interval = Data.ReloadTimeSlices(itemTime);
                 ForecastSlider.DataSource = Data;
-                if(Data.indexes.ContainsKey(item as String))
-                {
-                    Data.SelectedItem = item;
-                }
                 reloadSliderTimer.Start();
             };
 
