@@ -44,21 +44,21 @@ namespace traffic4all.DebugCode
 
     public void Log( object obj, Level level = Level.LEVEL_ALL )  // Convert object to string
     {
-      if (level < (Level)MinLogLevel) return;              
+      if (level < MinLogLevel) return;              
 
       if (enableFile == true && fileLogger != null) fileLogger.Log(obj.ToString());
     }    
 
     public void Log(string s, Level level = Level.LEVEL_ALL)  
     {
-      if (level < (Level)MinLogLevel) return;         
+      if (level < MinLogLevel) return;         
 
       if (enableFile == true && fileLogger != null) fileLogger.Log(s); 
     } 
 
     public void Log(List<string> l, Level level = Level.LEVEL_ALL)  
     {
-      if (level < (Level)MinLogLevel) return;              
+      if (level < MinLogLevel) return;              
 
       foreach (String s in l)
       {

@@ -302,7 +302,7 @@ namespace traffic4all.Pages
 
 		private void CheckDefault(CheckBox sender)
 		{
-			((CheckBox)sender).IsChecked = true;
+			sender.IsChecked = true;
 		}
 
 	}

@@ -215,16 +215,16 @@ namespace traffic4all.Pages
                     this.tSpanOff = new TimeSpan(0, 0, 0, 0, 1500);
 
                     this.dA1.Duration = this.tSpanOff;
-                    this.dA1.From = new Double?(0);
-                    this.dA1.To = new Double?(480);
+                    this.dA1.From = 0;
+                    this.dA1.To = 480;
                     this.sB1.Children.Add(this.dA1);
                     Storyboard.SetTarget(this.dA1, this.pp1);
                     Storyboard.SetTargetProperty(this.dA1, new PropertyPath(PlaneProjection.GlobalOffsetYProperty));
                     this.sB1.Completed += new EventHandler(this.sB1_Completed);
 
                     this.dA2.Duration = this.tSpanOff;
-                    this.dA2.From = new Double?(480);
-                    this.dA2.To = new Double?(0);
+                    this.dA2.From = 480;
+                    this.dA2.To = 0;
                     this.sB2.Children.Add(this.dA2);
                     Storyboard.SetTarget(this.dA2, this.pp1);
                     Storyboard.SetTargetProperty(this.dA2, new PropertyPath(PlaneProjection.GlobalOffsetYProperty));
@@ -596,7 +596,7 @@ namespace traffic4all.Pages
             MapItemsControlName.ItemsSource = incidentList;
             // App.ZoomLevel and the map view use 16, while ZoomManager is given 11. The map's zoom
             // handler overwrites App.ZoomLevel as soon as the user zooms.
-            App.ZoomLevel = (double)16;
+            App.ZoomLevel = 16;
             ZoomManager.Instance.SetZoomLevel(11);
             mapObjectDetails.SetView(incidentItem.Position, 16.0);
 
@@ -780,7 +780,7 @@ namespace traffic4all.Pages
         {
             // App.ZoomLevel follows the user's zoom on this map, replacing the 16 set in
             // AddPushPin.
-            App.ZoomLevel = (double)mapObjectDetails.ZoomLevel;
+            App.ZoomLevel = mapObjectDetails.ZoomLevel;
         }
         
     }

@@ -745,7 +745,7 @@ namespace traffic4all.Pages
             {
                 if (tileImage != null)
                 {
-                    ((IDisposable)tileImage).Dispose();
+                    tileImage.Dispose();
                 }
             }
             m_mapImageLayer.Visibility = Visibility.Visible;
@@ -781,10 +781,10 @@ namespace traffic4all.Pages
                 // The alpha byte is dropped in both branches.
                 if (i > iToGray)
                 {
-                    newBmp.Pixels[i] = (int)((redB << 0x10) + (greenB << 8) + blueB);
+                    newBmp.Pixels[i] = (redB << 0x10) + (greenB << 8) + blueB;
                     continue;
                 }
-                newBmp.Pixels[i] = (int)((red << 0x10) + (green << 8) + blue);
+                newBmp.Pixels[i] = (red << 0x10) + (green << 8) + blue;
             }
             return newBmp;
         }
@@ -1485,7 +1485,7 @@ namespace traffic4all.Pages
                                 // Shrinks the font as the digits grow so the number fits the 48
                                 // pixel icon: 2 digits give 30, 3 digits 20, 7 digits 8, which is
                                 // then raised to 10.
-                                iSize = (int)(60 / iNumbers);
+                                iSize = 60 / iNumbers;
                             }
 
                             if (iSize < 10)
@@ -1705,7 +1705,7 @@ namespace traffic4all.Pages
         /// </summary>
         private void OnMapObject_ViewChangeEnd(object sender, MapEventArgs e)
         {
-            ((MapBase)(this.m_mapObject)).AnimationLevel = AnimationLevel.None;
+            this.m_mapObject.AnimationLevel = AnimationLevel.None;
 
             if (!m_bPositionReady)
             {

@@ -208,20 +208,20 @@ namespace traffic4all.Dorvadex.Common
         /// </summary>
         public static IncidentCode GetIncidentCodeFromType(IncidentTypes type)
         {
-            switch ((int)type)
+            switch (type)
             {
-                case (int)IncidentTypes.ConstructionType:
+                case IncidentTypes.ConstructionType:
                     return IncidentCode.ConstructionCode;
 
-                case (int)IncidentTypes.EventType:
+                case IncidentTypes.EventType:
                     return IncidentCode.EventCode;
 
-                case (int)IncidentTypes.TrafficWrongColor:
+                case IncidentTypes.TrafficWrongColor:
                     return IncidentCode.TrafficWrongColor;
 
-                case (int)IncidentTypes.AccidentType:
-                case (int)IncidentTypes.IncidentTypeNone:
-                case (int)IncidentTypes.GroupType:
+                case IncidentTypes.AccidentType:
+                case IncidentTypes.IncidentTypeNone:
+                case IncidentTypes.GroupType:
                 default:
                     return IncidentCode.AccidentCode;
             }

@@ -433,11 +433,11 @@ namespace traffic4all.Dorvadex.Common
                                                     // Longitude and latitude are kept as text until both
                                                     // are known. An incident that is missing either of
                                                     // them keeps its default coordinate.
-                                                    xLon = (String)reader.Value;
+                                                    xLon = reader.Value;
                                                 }
                                                 else if (result == "latitude")
                                                 {
-                                                    yLat = (String)reader.Value;
+                                                    yLat = reader.Value;
                                                 }
                                                 else if (result == "eventCode")
                                                 {

@@ -237,7 +237,7 @@ namespace traffic4all.Dorvadex.Engine
             try
             {
                 SetHttpState(HttpState.HTTP_STATE_CONNECTED);
-                response = (HttpWebResponse)((HttpWebRequest)request).EndGetResponse(asynchronousResult);
+                response = (HttpWebResponse)request.EndGetResponse(asynchronousResult);
 
                 String sContentEncoding = response.Headers["Content-Encoding"];
                 String sContentType = response.ContentType;

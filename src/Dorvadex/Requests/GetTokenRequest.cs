@@ -99,7 +99,7 @@ namespace traffic4all.Dorvadex.Requests
             value.Append("|");
             value.Append(DeviceId);
             value.Append("|");
-            value.Append(Common.MD5Core.GetHashString(this.UDId.ToString().ToLower()));
+            value.Append(Common.MD5Core.GetHashString(this.UDId.ToLower()));
 
             return GetSHA1Hash(value.ToString().ToLower());
 
