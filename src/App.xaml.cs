@@ -121,9 +121,7 @@ namespace traffic4all
             int langIndex = AppStates.SelectedLanguageIndex;
             if (langIndex == 0)
             {
-                CultureInfo ci = System.Threading.Thread.CurrentThread.CurrentUICulture;
-                string cult = ci.ToString();
-                int langInd = Utils.Utils.GetLanguageIndexByCultureCode(cult);
+                int langInd = Utils.Utils.GetLanguageIndexByCultureCode(System.Threading.Thread.CurrentThread.CurrentUICulture.ToString());
 
                 if (langInd != -1)
                 {

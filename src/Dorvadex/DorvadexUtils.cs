@@ -61,8 +61,7 @@ namespace traffic4all.Dorvadex
     {
       // Returns the device's raw unique id bytes as Base64. A null id makes ToBase64String throw.
       var id = ((Byte[])Microsoft.Phone.Info.DeviceExtendedProperties.GetValue("DeviceUniqueId"));
-      String deviceID64Base = Convert.ToBase64String(id);
-      return deviceID64Base;
+      return Convert.ToBase64String(id);
     }
 
     /// <summary>
@@ -73,8 +72,7 @@ namespace traffic4all.Dorvadex
     {
       if ( sDeviceFirmaware == null )
       {
-        String deviceInfo = DeviceExtendedProperties.GetValue("DeviceFirmwareVersion").ToString();
-        sDeviceFirmaware = deviceInfo.ToString();
+        sDeviceFirmaware = DeviceExtendedProperties.GetValue("DeviceFirmwareVersion").ToString();
       }     
         return sDeviceFirmaware;
     }

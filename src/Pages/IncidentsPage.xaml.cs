@@ -520,8 +520,7 @@ namespace traffic4all.Pages
 
         private static int roundToDecades(double value)
         {
-            double dd = value / 10.0;
-            return ((int)Math.Round(dd, 0) * 10);
+            return ((int)Math.Round(value / 10.0, 0) * 10);
         }
 
         private string GetDistanceString(double distance)
@@ -708,8 +707,7 @@ namespace traffic4all.Pages
                 {
                     // hand the selected incident over to the detail page
                     DetailedObjectAttributtes.Instance.Obj = item.obj;
-                    string navStr = "/Pages/IncidentDetailsPage.xaml";
-                    NavigationService.Navigate(new Uri(navStr, UriKind.Relative));
+                    NavigationService.Navigate(new Uri("/Pages/IncidentDetailsPage.xaml", UriKind.Relative));
                 }
             }
             catch { }

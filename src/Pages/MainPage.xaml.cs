@@ -608,9 +608,7 @@ namespace traffic4all.Pages
         /// <param name="e">EventArgs</param>
         private void OnAppBarAppMarketPlace_Click(object sender, EventArgs e)
         {
-            String sLink = "/Pages/MarketplaceLink.xaml";
-           
-            this.NavigationService.Navigate(new Uri(sLink, UriKind.RelativeOrAbsolute));
+            this.NavigationService.Navigate(new Uri("/Pages/MarketplaceLink.xaml", UriKind.RelativeOrAbsolute));
         }
         #endregion
 
@@ -717,8 +715,7 @@ namespace traffic4all.Pages
             int iCurrentWidth;
             int iCurrentHeight;
 
-            Size rsCurrentSize = m_mapObject.RenderSize;
-            iCurrentWidth = (int)rsCurrentSize.Width;
+            iCurrentWidth = (int)m_mapObject.RenderSize.Width;
             iCurrentHeight = (int)m_mapObject.RenderSize.Height;  
             //Saves the bitmap from the map into a temporary string
             img = ToAverageGrayscale(new WriteableBitmap(m_mapObject, new TranslateTransform()), 100, 10);
@@ -1771,10 +1768,8 @@ namespace traffic4all.Pages
             }
 
 
-            string strUrl = "/Pages/IncidentDetailsPage.xaml";
-
             DetailedObjectAttributtes.Instance.Obj = incident;
-            NavigationService.Navigate(new Uri(strUrl, UriKind.RelativeOrAbsolute));
+            NavigationService.Navigate(new Uri("/Pages/IncidentDetailsPage.xaml", UriKind.RelativeOrAbsolute));
         }
         #endregion
 
@@ -2135,9 +2130,7 @@ namespace traffic4all.Pages
         /// </summary>
         public void OnForecastTimeSelectedEvent(DateTime time)
         {
-            DateTime dMyTime = time;
-
-            if (dMyTime == DateTime.MinValue)
+            if (time == DateTime.MinValue)
             {
                 IncidentsButton.IsEnabled = true;
             }
@@ -2146,11 +2139,11 @@ namespace traffic4all.Pages
                 IncidentsButton.IsEnabled = false;
             }
 
-            m_forecast_LastTimeSelected = dMyTime;
+            m_forecast_LastTimeSelected = time;
 
             if (ForecastView.Visibility == Visibility.Visible)
             {
-                UpdateStartTime(dMyTime);
+                UpdateStartTime(time);
             }
         }
 

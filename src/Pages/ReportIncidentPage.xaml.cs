@@ -103,8 +103,7 @@ namespace traffic4all.Pages
             {
                 try
                 {
-                    bool use = (bool)value;
-                    checkBoxUseCurrentLocation.IsChecked = use;
+                    checkBoxUseCurrentLocation.IsChecked = (bool)value;
                 }
                 catch { }
             }

@@ -443,8 +443,7 @@ namespace traffic4all.Pages
           // Index 0 means follow the startup culture; unknown cultures fall back to en-US.
           if (index == 0)  // "Automatic Mode" selected, use default language settings
           {
-            CultureInfo cultureInfo = App.startupCultureInfo;           
-            int indexLanguage = Utils.Utils.GetLanguageIndexByCultureCode(cultureInfo.ToString());
+            int indexLanguage = Utils.Utils.GetLanguageIndexByCultureCode(App.startupCultureInfo.ToString());
             if (indexLanguage != -1)
             {
               String cultureCode = Utils.Utils.GetCultureCodeByLanguageIndex(indexLanguage);

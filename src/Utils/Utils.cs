@@ -140,8 +140,7 @@ namespace traffic4all.Utils
 
                 if (value == StringResource.TXT_AUTOMATIC_MODE)
                 {
-                    var cultureInfo = App.startupCultureInfo;
-                    int dictionaryIndex = GetLanguageIndexByCultureCode(cultureInfo.ToString());
+                    int dictionaryIndex = GetLanguageIndexByCultureCode(App.startupCultureInfo.ToString());
 
                     string cultureCode = traffic4all.Dorvadex.DorvadexUtils.defaultCulture;
                     if (dictionaryIndex != -1)

@@ -39,8 +39,7 @@ namespace traffic4all.ViewModels
             reloadSliderTimer.Tick += (o, e) =>
             {
                 reloadSliderTimer.Stop();
-                var item = Data.SelectedItem;
-                DateTime itemTime = Data.indexes[(string)item].Item2;
+                DateTime itemTime = Data.indexes[(string)Data.SelectedItem].Item2;
                 Data = new ForecastTimeSlice();
                 // The selected slice's time is passed, as the show event passes its sender, so the
                 // rebuild keeps that slice instead of switching to Now first; the returned span

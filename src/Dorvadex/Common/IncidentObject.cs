@@ -161,8 +161,7 @@ namespace traffic4all.Dorvadex.Common
         /// </summary>
         public IncidentTypes SetEventType(int typeInt)
         {
-            int code = typeInt;
-            switch (code)
+            switch (typeInt)
             {
                 case 5:
                     {

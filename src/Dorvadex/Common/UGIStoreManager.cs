@@ -131,9 +131,7 @@ namespace traffic4all.Dorvadex.Common
             for (int i = 0; i < UGIlist.Count; i++)
             {
 
-                IncidentObject mTempUGI = new IncidentObject();
-                mTempUGI = UGIlist[i];
-                objects.Add(mTempUGI);
+                objects.Add(UGIlist[i]);
             }
            
 
@@ -141,9 +139,7 @@ namespace traffic4all.Dorvadex.Common
             for (int i = 0; i < objects.Count; i++)
             {
 
-                IncidentObject mTempUGI = new IncidentObject();
-                mTempUGI = objects[i];
-                m_StoredIncidents.Add(mTempUGI);
+                m_StoredIncidents.Add(objects[i]);
             }
 
             objects.Clear();

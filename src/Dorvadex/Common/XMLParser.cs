@@ -230,8 +230,7 @@ namespace traffic4all.Dorvadex.Common
             // result is false.
             while (reader.Read())
             {
-                XmlNodeType nType = reader.NodeType;
-                if (nType == XmlNodeType.Element &&
+                if (reader.NodeType == XmlNodeType.Element &&
                     reader.Name.Equals("DeviceId"))
                 {
                     String name = reader.Name.ToString();
@@ -261,8 +260,7 @@ namespace traffic4all.Dorvadex.Common
 
             while (reader.Read())
             {
-                XmlNodeType nType = reader.NodeType;
-                if (nType == XmlNodeType.Element)
+                if (reader.NodeType == XmlNodeType.Element)
                 {
                     if (reader.Name.Equals("AuthToken") &&
                         reader.AttributeCount == 1)
@@ -328,8 +326,7 @@ namespace traffic4all.Dorvadex.Common
                                         }
                                         break;
                                     case XmlNodeType.EndElement:
-                                        String eName = reader.Name.ToString();
-                                        if (eName == "ServerPaths")
+                                        if (reader.Name == "ServerPaths")
                                         {
                                             bContinue = false;
                                         }

@@ -171,9 +171,7 @@ namespace traffic4all.Dorvadex.Engine
             {
                 this.response = null;
                 this.request = null;
-                String str = "CleanupRequestResponse Exception";
-
-                MnLogger.Instance.Log(str, MnLogger.Level.LEVEL_ALL);
+                MnLogger.Instance.Log("CleanupRequestResponse Exception", MnLogger.Level.LEVEL_ALL);
             }
         }
 

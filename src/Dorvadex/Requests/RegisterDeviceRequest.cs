@@ -54,7 +54,7 @@ namespace traffic4all.Dorvadex.Requests
                                          "&token={6}" +
                                          "&Compress=FALSE";
 
-            var file = string.Format(format,
+            return string.Format(format,
                                      ServerInfo.DorvadexBaseURL,
                                      HardwareId.ToLower(),
                                      ServerInfo.DorvadexVendorId,
@@ -62,7 +62,6 @@ namespace traffic4all.Dorvadex.Requests
                                      Uri.EscapeDataString(SystemVersion),
                                      Uri.EscapeDataString(AppVersion),
                                      AuthCode);
-            return file;
         }
 
         /// <summary>

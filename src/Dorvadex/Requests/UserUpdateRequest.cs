@@ -40,9 +40,7 @@ namespace traffic4all.Dorvadex.Requests
         {
             // The base handler's result is only logged; true is always returned, so a failed
             // update is treated as handled.
-            bool ret = base.HandleResponse(code, ref body, header);
-
-            if (ret == false)
+            if (!base.HandleResponse(code, ref body, header))
             {
                 MnLogger.Instance.Log("UserUpdateRequest HTTP or Chromium error", MnLogger.Level.LEVEL_ALL);
             }
