@@ -1073,7 +1073,7 @@ namespace traffic4all.Pages
 
         #region UI response code
         /// <summary>
-        /// Shows at most one connection error until a login succeeds, unless force is set. Zero,
+        /// Shows at most one connection error until a login succeeds, unless force is set. None,
         /// cancel and OK codes show nothing.
         /// </summary>
         private bool ShowConnectionError(HttpErrorCode code, bool force)
@@ -1083,7 +1083,7 @@ namespace traffic4all.Pages
                 return false;
             }
             /* no error no message at all */
-            if ((int)code == 0)
+            if (code == HttpErrorCode.HTTP_NONE)
             {
                 return false;
             }
@@ -2027,7 +2027,7 @@ namespace traffic4all.Pages
         /// </summary>
         private void OnFinishedSearch(int iSearchType)
         {
-            if (iSearchType == 0)
+            if (iSearchType == (int)SearchManager.SearchResultCode.SEARCH_SUCCESS)
             {
                 Dispatcher.BeginInvoke(() =>
                 {
@@ -2036,7 +2036,7 @@ namespace traffic4all.Pages
             }
             else
             {
-                if (iSearchType == 1)
+                if (iSearchType == (int)SearchManager.SearchResultCode.SEARCH_NO_RESULTS)
                 {
                     Dispatcher.BeginInvoke(() =>
                     {

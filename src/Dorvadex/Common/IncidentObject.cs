@@ -103,17 +103,17 @@ namespace traffic4all.Dorvadex.Common
 
             switch (tmpCodeInt)
             {
-                case 701:
+                case (int)IncidentCode.ConstructionCode:
                     {
                         tmpCode = IncidentCode.ConstructionCode;
                         break;
                     }
-                case 1501:
+                case (int)IncidentCode.EventCode:
                     {
                         tmpCode = IncidentCode.EventCode;
                         break;
                     }
-                case 201:
+                case (int)IncidentCode.AccidentCode:
                 default:
                     {
                         tmpCode = IncidentCode.AccidentCode;
@@ -142,7 +142,7 @@ namespace traffic4all.Dorvadex.Common
         /// </summary>
         public IncidentTypes SetEventTypeString(String value)
         {
-            int incidentType = 4;
+            int incidentType = (int)IncidentTypes.AccidentType;
             try
             {
                 int.TryParse(value, out incidentType);
@@ -163,27 +163,27 @@ namespace traffic4all.Dorvadex.Common
         {
             switch (typeInt)
             {
-                case 5:
+                case (int)IncidentTypes.GroupType:
                     {
                         eventType = IncidentTypes.GroupType;
                         eventText = INCIDENT_NAME_GROUPPED_INCIDENTS;
                         break;
                     }
-                case 1:
+                case (int)IncidentTypes.ConstructionType:
                     {
                         eventType = IncidentTypes.ConstructionType;
                         eventCode = IncidentCode.ConstructionCode;
                         eventText = INCIDENT_NAME_CONSTRUCTION;
                         break;
                     }
-                case 2:
+                case (int)IncidentTypes.EventType:
                     {
                         eventType = IncidentTypes.EventType;
                         eventCode = IncidentCode.EventCode;
                         eventText = INCIDENT_NAME_EVENT;
                         break;
                     }
-                case 1234567890:
+                case (int)IncidentTypes.TrafficWrongColor:
                     {
                         eventCode = IncidentCode.TrafficWrongColor;
                         eventType = IncidentTypes.TrafficWrongColor;

@@ -115,7 +115,7 @@ namespace traffic4all.Dorvadex.Common
         public Boolean SetStartTime(DateTime time)
         {
             // Rounds down to the quarter hour and drops the seconds, so 10:37:42 becomes 10:30:00.
-            time = time.AddMinutes(-1 * (time.Minute % 15));
+            time = time.AddMinutes(-1 * (time.Minute % Utilities.Constants.ForecastTimeSliceInterval));
             time = time.AddTicks(-1 * (time.Ticks % TimeSpan.TicksPerMinute));
             // A rounded time that lands in the past is clamped to now, so a start time is never
             // earlier than the call.
