@@ -174,12 +174,12 @@ namespace traffic4all
             }
             // Runs on every activation and needs AppStates to be set.
             LoadLanguageAtStart();
-            String c2 = AppStates.StarutpCultureInfoId;
-            if (c2 != null)
-                startupCultureInfo = new System.Globalization.CultureInfo(c2);
-            c2 = AppStates.PreviousCultureInfoId;
-            if (c2 != null)
-                previousCultureInfo = new System.Globalization.CultureInfo(c2);
+            String cultureId = AppStates.StarutpCultureInfoId;
+            if (cultureId != null)
+                startupCultureInfo = new System.Globalization.CultureInfo(cultureId);
+            cultureId = AppStates.PreviousCultureInfoId;
+            if (cultureId != null)
+                previousCultureInfo = new System.Globalization.CultureInfo(cultureId);
         }
 
         // Code to execute when the application is deactivated (sent to background)

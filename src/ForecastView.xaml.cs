@@ -12,7 +12,7 @@ namespace traffic4all
         /// <summary>
         /// Performs the same wiring as the Loaded handler in the constructor.
         /// </summary>
-        private void bm(object o, RoutedEventArgs e)
+        private void ForecastView_Loaded(object o, RoutedEventArgs e)
         {
             this.model = this.DataContext as ForecastViewModel;
             this.model.ForecastSlider = ForecastSlider;

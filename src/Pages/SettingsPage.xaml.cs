@@ -393,13 +393,13 @@ namespace traffic4all.Pages
         {
           // Automatic shows the unit the region implies, e.g. "automatic (mile)" where the region
           // is not metric.
-          string autoMileString = String.Format("{0} ({1})", StringResource.TXT_AUTOMATIC_MODE, StringResource.TXT_KILOMETER);
+          string automaticUnitString = String.Format("{0} ({1})", StringResource.TXT_AUTOMATIC_MODE, StringResource.TXT_KILOMETER);
           if (RegionInfo.CurrentRegion.IsMetric == false)
           {
-            autoMileString = String.Format("{0} ({1})", StringResource.TXT_AUTOMATIC_MODE, StringResource.TXT_MILE);
+            automaticUnitString = String.Format("{0} ({1})", StringResource.TXT_AUTOMATIC_MODE, StringResource.TXT_MILE);
           }
           // Replaces only the text of item 0; the stored index is unchanged.
-          ListDistanceUnit.Items[0] = autoMileString;          
+          ListDistanceUnit.Items[0] = automaticUnitString;          
         }
 
         private void ListDistanceUnit_SelectionChanged(object sender, SelectionChangedEventArgs e)

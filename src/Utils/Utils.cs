@@ -128,7 +128,7 @@ namespace traffic4all.Utils
 
         public static List<string> GetLanguageSettingsListPickerItemSource()
         {
-            List<string> imperialMetricOptionsCollection = new List<string>();
+            List<string> languageOptionsCollection = new List<string>();
 
             CreateLanguageDictionary();
 
@@ -154,11 +154,11 @@ namespace traffic4all.Utils
 
                 if (!string.IsNullOrEmpty(value))
                 {
-                    imperialMetricOptionsCollection.Add(value);
+                    languageOptionsCollection.Add(value);
                 }
             }
 
-            return imperialMetricOptionsCollection;
+            return languageOptionsCollection;
         }
     }
 }
