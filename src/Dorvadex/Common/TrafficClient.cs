@@ -515,9 +515,6 @@ namespace traffic4all.Dorvadex.Common
             };
             userSummaryRequest.PerformRequest();
         }
-        //---------------------------------------------------------
-        // Done
-        //---------------------------------------------------------
 
         private Boolean CreateRequestGetIncidentsInBox(LocationRect newRect)
         {
